@@ -3,6 +3,9 @@ using System.Runtime.InteropServices;
 
 namespace DialogStore
 {
+  [UnmanagedFunctionPointer (CallingConvention.Cdecl)]
+  public delegate void CancelRequest();
+
   /// <summary>
   /// Unlike the other dialogs, this one is closed explicitly by DestroyDialog, and CancelRequest
   /// reports when the user cancels.

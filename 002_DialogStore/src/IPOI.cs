@@ -1,12 +1,18 @@
 using System;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using SpatialLibrarySharp;
+using SpatialLibrary;
 
 namespace DialogStore {
+	[UnmanagedFunctionPointer (CallingConvention.Cdecl)]
+	public delegate void DrawCoordCross(double lat, double lon);
+
+	[UnmanagedFunctionPointer (CallingConvention.Cdecl)]
+	public delegate void GetCoordinateFromMap(out double lat, out double lon);
+
 	public interface IPOI {
 		[PreserveSig]
-		int Init(IPOIDatabase poi_database,
+		int Init(ISpatialLibrary poi_database,
       [MarshalAs (UnmanagedType.FunctionPtr)]DrawCoordCross draw_fun);
 
     /// <summary>

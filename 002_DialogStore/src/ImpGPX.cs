@@ -1,5 +1,5 @@
 using System;
-using SpatialLibrarySharp;
+using SpatialLibrary;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 
@@ -14,6 +14,24 @@ namespace DialogStore {
   [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
   public delegate void InsertTrackItemsCount(int count, bool temporary);
 
+  [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+  public delegate Int64 GetFolderIDFce();
+
+  [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+  public delegate void DlgFinishedFce();
+
+  /// <summary>
+  /// One imported point as the host takes it: ele is NaN when the point has none, time is in
+  /// seconds since 1970 UTC and 0 when the point has none.
+  /// </summary>
+  [StructLayout(LayoutKind.Sequential)]
+  public struct GPXTrackItem {
+    public double lat;
+    public double lon;
+    public double ele;
+    public Int64 time;
+  }
+
   /// <summary>
   /// Init must run before ManageImportGPX or ShowPOIs, because those use the callbacks and the
   /// database passed here.
@@ -26,7 +44,7 @@ namespace DialogStore {
       [MarshalAs(UnmanagedType.FunctionPtr)] DrawCoordCross draw_fun,
       [MarshalAs(UnmanagedType.FunctionPtr)] MoveToCoord moveto_fun,
       [MarshalAs(UnmanagedType.FunctionPtr)] DlgFinishedFce finished_fun,
-      IPOIDatabase poi_database);
+      ISpatialLibrary poi_database);
 
     [PreserveSig]
     int ManageImportGPX (IntPtr hwnd);
@@ -53,7 +71,7 @@ namespace DialogStore {
   /// in the two enums.
   /// </summary>
   [Flags] public enum TrackAttributes {
-    Name = 1 << 0, Cmt = 1 << 1, Desc = 1 << 2, Src = 1 << 3, Links = 1 << 4,
+    None = 0, Name = 1 << 0, Cmt = 1 << 1, Desc = 1 << 2, Src = 1 << 3, Links = 1 << 4,
     Number = 1 << 5, Type = 1 << 6
   };
 }

@@ -4,6 +4,12 @@ using System.Runtime.InteropServices;
 namespace DialogStore
 {
 /// <summary>
+/// The id of the track selected in the host, or -1 when none is.
+/// </summary>
+[UnmanagedFunctionPointer (CallingConvention.Cdecl)]
+public delegate int GetTrackToMerge ();
+
+/// <summary>
 /// The array is marshaled with tracks_list_cnt elements of 4-byte integers.
 /// </summary>
 [UnmanagedFunctionPointer (CallingConvention.Cdecl)]

@@ -2,6 +2,17 @@ using System;
 using System.Runtime.InteropServices;
 
 namespace DialogStore {
+  public struct GeoCoord {
+    public double lat;
+    public double lon;
+  }
+
+  /// <summary>
+  /// The distance between two coordinates in metres.
+  /// </summary>
+  [UnmanagedFunctionPointer (CallingConvention.Cdecl)]
+  public delegate double GetDistance(GeoCoord coord1, GeoCoord coord2);
+
   /// <summary>
   /// Sequential layout keeps the field order the same as the native struct; date is 64-bit.
   /// </summary>
