@@ -881,11 +881,12 @@ namespace AltitudeProfile
                             cursor_s1--;
                         }
 
-                        // Speed is drawn only when the window spans a positive time. This keeps
-                        // equal dates from dividing by zero.
-                        if (active_track[i + cursor_s2].date - active_track[i - cursor_s1 + 1].date > 0)
+                        // The summed segments run from point i - cursor_s1 to i + cursor_s2, so
+                        // that is the time they took. Speed is drawn only when the window spans a
+                        // positive time. This keeps equal dates from dividing by zero.
+                        if (active_track[i + cursor_s2].date - active_track[i - cursor_s1].date > 0)
                         {
-                            _speed = distance_hsum / (active_track[i + cursor_s2].date - active_track[i - cursor_s1 + 1].date) * 3.6;
+                            _speed = distance_hsum / (active_track[i + cursor_s2].date - active_track[i - cursor_s1].date) * 3.6;
                             g.DrawLine(pen_blue, prev_speed_point, new_point = new Point(margin + cursor_x,
                                             height - margin - (int)((_speed - active_min_speed) * active_y_spd_step)));
                             prev_speed_point = new_point;

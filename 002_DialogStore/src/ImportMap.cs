@@ -1,4 +1,6 @@
 using System;
+using System.Windows.Forms;
+using System.IO;
 using System.Runtime.InteropServices;
 
 namespace DialogStore {
@@ -58,5 +60,65 @@ public interface IImportMap {
 
   [PreserveSig]
   int ShowImportMapDialog(IntPtr hwnd);
+}
+
+public class ImportMap : IImportMap {
+  private ProcessChopper process_chopper_fce;
+  private ProcessMipMap process_mipmap_fce;
+  private ProcessCompression process_compression_fce;
+  private ProcessPackaging process_packaging_fce;
+  private ProcessCleaning process_cleaning_fce;
+  private string temporary_dir;
+
+  public int Init (ProcessChopper process_chopper_fce, ProcessMipMap process_mipmap_fce,
+    ProcessCompression process_compression_fce, ProcessPackaging process_packaging_fce,
+    ProcessCleaning process_cleaning_fce, string temporary_dir) {
+    this.process_chopper_fce = process_chopper_fce;
+    this.process_mipmap_fce = process_mipmap_fce;
+    this.process_compression_fce = process_compression_fce;
+    this.process_packaging_fce = process_packaging_fce;
+    this.process_cleaning_fce = process_cleaning_fce;
+    this.temporary_dir = temporary_dir;
+    return 0;
+  }
+
+  /// <summary>
+  /// Import runs the host's five steps in order and stops at the first that fails, whose value
+  /// is returned; Cancel returns 1.
+  /// </summary>
+  public int ShowImportMapDialog (IntPtr hwnd) {
+    Dialog dialog = new Dialog ("Import map");
+    TextBox source = dialog.AddBrowseRow ("Source image", "", new OpenFileDialog ());
+    TextBox destination = dialog.AddBrowseRow ("Destination folder", "", new FolderBrowserDialog ());
+    TextBox width_box = dialog.AddTextRow ("Tile width", "256");
+    TextBox height_box = dialog.AddTextRow ("Tile height", "256");
+    TextBox first_box = dialog.AddTextRow ("First level extension", "png");
+    TextBox other_box = dialog.AddTextRow ("Other levels extension", "jpg");
+    TextBox type_box = dialog.AddTextRow ("Packaging type", "0");
+    int result = 0;
+    dialog.AddOkCancel (delegate {
+      long width, height, type;
+      if (!dialog.CheckFilled (source) || !dialog.CheckFilled (destination) || !dialog.CheckWholeNumber (width_box, out width)
+        || !dialog.CheckWholeNumber (height_box, out height) || !dialog.CheckWholeNumber (type_box, out type))
+        return false;
+      string chopped = Path.Combine (temporary_dir, "chopped");
+      string compressed = Path.Combine (temporary_dir, "compressed");
+      string first = first_box.Text, other = other_box.Text;
+      string[] names = { "chopping", "mipmapping", "compression", "packaging", "cleaning" };
+      Func<int>[] steps = {
+        () => process_chopper_fce (source.Text, chopped, (int) width, (int) height),
+        () => process_mipmap_fce (chopped, (int) width, (int) height),
+        () => process_compression_fce (chopped, compressed, first, other),
+        () => process_packaging_fce (compressed, destination.Text, (int) width, (int) height, first, other, (int) type),
+        () => process_cleaning_fce (chopped, compressed, temporary_dir) };
+      for (int i = 0; i < steps.Length && result == 0; i++) {
+        result = steps[i] ();
+        if (result != 0)
+          dialog.Refuse ("The map import stopped: " + names[i] + " failed (" + result + ").");
+      }
+      return true;
+    }, true, "Import");
+    return dialog.ShowModal (hwnd) == 0 ? result : 1;
+  }
 }
 }

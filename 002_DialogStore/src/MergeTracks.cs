@@ -1,4 +1,6 @@
 using System;
+using System.Windows.Forms;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 namespace DialogStore
@@ -26,5 +28,47 @@ public interface IMergeTracks
 
   [PreserveSig]
   int ShowDialog (IntPtr hwnd);
+}
+
+public class MergeTracks : IMergeTracks
+{
+  private GetTrackToMerge get_track_to_merge_fce;
+  private ShowMergedResults show_merged_results_fce;
+
+  public int Init (GetTrackToMerge get_track_to_merge_fce, ShowMergedResults show_merged_results_fce)
+  {
+    this.get_track_to_merge_fce = get_track_to_merge_fce;
+    this.show_merged_results_fce = show_merged_results_fce;
+    return 0;
+  }
+
+  public int ShowDialog (IntPtr hwnd)
+  {
+    List<int> tracks = new List<int> ();
+    Dialog dialog = new Dialog ("Merge tracks");
+    ListBox list = dialog.AddRow ("Tracks to merge", new ListBox { Height = 120 });
+    dialog.AddButton ("Add", delegate {
+      int id = get_track_to_merge_fce ();
+      if (id == -1)
+        dialog.Refuse ("No track is selected in the map.");
+      else if (!tracks.Contains (id)) {
+        tracks.Add (id);
+        list.Items.Add ("Track " + id);
+      }
+    });
+    dialog.AddButton ("Remove", delegate {
+      if (list.SelectedIndex < 0)
+        return;
+      tracks.RemoveAt (list.SelectedIndex);
+      list.Items.RemoveAt (list.SelectedIndex);
+    });
+    dialog.AddOkCancel (delegate {
+      if (tracks.Count < 2)
+        return dialog.Refuse ("Add at least two tracks to merge.");
+      show_merged_results_fce (tracks.ToArray (), tracks.Count);
+      return true;
+    });
+    return dialog.ShowModal (hwnd);
+  }
 }
 }
