@@ -141,8 +141,10 @@ namespace DialogStore{
 
 				}
 			}
-			if(empty)
+			if(empty){
+				xml.Read();
 				return;
+			}
 			xml.Read();
 			while (!xml.EOF) {
 				switch (xml.NodeType) {

@@ -81,10 +81,13 @@ namespace DialogStore
                 }
             }
 
-            // A self-closing element has no content or end tag, so reading on would consume the
-            // parent's next node.
+            // A self-closing element has no content or end tag; the reader steps past it, as the
+            // caller goes on from the next node without reading.
             if (isEmpty)
+            {
+                xml.Read();
                 return;
+            }
 
             xml.Read();
 

@@ -38,8 +38,10 @@ namespace DialogStore{
 
 				}
 			}
-			if(empty)
+			if(empty){
+				xml.Read();
 				return;
+			}
 
 			xml.Read();
 			while (!xml.EOF) {

@@ -305,10 +305,12 @@ namespace DialogStore {
 					}
 				}
 			}
-			// A self-closing element has no children and no end tag, so there is nothing more to
-			// consume.
-			if(empty)
+			// A self-closing element has no children and no end tag: the reader only steps past it,
+			// so that the caller goes on with the next node.
+			if(empty){
+				xml.Read();
 				return;
+			}
 			// This step leaves the attribute or start tag and moves to the first child node.
 			xml.Read();
 			while (!xml.EOF) {
