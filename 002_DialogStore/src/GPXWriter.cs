@@ -63,16 +63,16 @@ namespace DialogStore
             Waypoint point
             )
         {
-            // The "#" pattern drops trailing zeros and keeps up to eight decimals, e.g. 49.5
-            // writes "49.5"; a value of 0 writes an empty string since no digit is forced.
+            // The "0.#" pattern drops trailing zeros and keeps up to eight decimals, e.g. 49.5
+            // writes "49.5"; the units digit is forced, so a value of 0 writes "0".
             xml.WriteAttributeString("lat", 
-                point.Lat.ToString("#.########", CultureInfo.InvariantCulture));
+                point.Lat.ToString("0.########", CultureInfo.InvariantCulture));
             xml.WriteAttributeString("lon", 
-                point.Lon.ToString("#.########", CultureInfo.InvariantCulture));
+                point.Lon.ToString("0.########", CultureInfo.InvariantCulture));
 
             if (point.hasSetAttribute(WaypointAttributes.Ele))
                 xml.WriteElementString("ele", 
-                    point.Ele.ToString("#.#", CultureInfo.InvariantCulture));
+                    point.Ele.ToString("0.#", CultureInfo.InvariantCulture));
 
             // The "s" pattern gives a sortable local time such as 2008-05-01T14:30:00 with no time
             // zone suffix.
