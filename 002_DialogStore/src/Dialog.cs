@@ -18,7 +18,7 @@ namespace DialogStore {
       AutoSizeMode = AutoSizeMode.GrowAndShrink;
       MinimizeBox = false;
       MaximizeBox = false;
-      StartPosition = FormStartPosition.CenterParent;
+      StartPosition = FormStartPosition.CenterScreen;
       Controls.Add (rows);
       Controls.Add (buttons);
     }
