@@ -230,5 +230,33 @@ namespace Tests
             Assert.Equal(100 / 3.0, averaged.descent, 6);
             Close(form);
         }
+
+        [Fact]
+        public void SpeedIsDrawnWithoutAveragingOverTheTimeOfEachSegment()
+        {
+            AltProfileForm form = Show(Point(100, 1000, 0), Point(100, 1010, 100), Point(100, 1020, 200), Point(100, 1030, 100));
+            int blue = 0;
+            UI.Run(() =>
+            {
+                chart.isShownAltitude = false;
+                using (Bitmap bitmap = new Bitmap(440, 220))
+                {
+                    using (Graphics graphics = Graphics.FromImage(bitmap))
+                    {
+                        chart.SetWindowSize(new Rectangle(0, 0, 440, 220));
+                        chart.draw_something(graphics);
+                    }
+                    for (int x = 0; x < bitmap.Width; x++)
+                    {
+                        for (int y = 0; y < bitmap.Height; y++)
+                        {
+                            blue += bitmap.GetPixel(x, y).ToArgb() == Color.Blue.ToArgb() ? 1 : 0;
+                        }
+                    }
+                }
+            });
+            Assert.True(blue > 300);
+            Close(form);
+        }
     }
 }
