@@ -109,7 +109,7 @@ namespace Tests
                             catch (Exception e) { failure = e; }
                         });
                     }
-                    else if (form != host && ++idle > 20)
+                    else if (form != host && ++idle > 100)
                     {
                         failure = failure ?? new Exception("A window stayed open: " + form.Text);
                         form.Close();

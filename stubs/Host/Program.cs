@@ -151,7 +151,7 @@ namespace Host
 
         static void Spatial(string[] args)
         {
-            double[] a = Array.ConvertAll(args, word => word == args[0] ? 0 : Number(word));
+            double[] a = Array.ConvertAll(args, word => word == "spatial" ? 0 : Number(word));
             SpatialLibrary.FoundItemDelegate found = (lat, lon, id) => Print("found", lat, lon, id);
             using (SpatialLibrary.SpatialLibrary index = new SpatialLibrary.SpatialLibrary())
             {
@@ -328,7 +328,7 @@ namespace Host
                     break;
                 case "datetime":
                     long time;
-                    int[] date = Array.ConvertAll(args, word => word == args[0] ? 0 : int.Parse(word));
+                    int[] date = Array.ConvertAll(args, word => word == "datetime" ? 0 : int.Parse(word));
                     int result = new HelperFunctions().DateTimeToUnix(date[1], date[2], date[3], date[4], date[5], date[6], out time);
                     Print("time", time, "result", result);
                     break;
