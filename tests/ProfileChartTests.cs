@@ -59,17 +59,26 @@ namespace Tests
             return what;
         }
 
-        ComputedValues Draw()
+        /// <summary>
+        /// Draws the chart into a bitmap of 440 x 220 pixels.
+        /// </summary>
+        Bitmap Paint()
         {
-            UI.Run(() =>
+            return UI.Run(() =>
             {
-                using (Bitmap bitmap = new Bitmap(440, 220))
+                Bitmap bitmap = new Bitmap(440, 220);
                 using (Graphics graphics = Graphics.FromImage(bitmap))
                 {
                     chart.SetWindowSize(new Rectangle(0, 0, 440, 220));
                     chart.draw_something(graphics);
                 }
+                return bitmap;
             });
+        }
+
+        ComputedValues Draw()
+        {
+            Paint().Dispose();
             return values;
         }
 
@@ -235,26 +244,18 @@ namespace Tests
         public void SpeedIsDrawnWithoutAveragingOverTheTimeOfEachSegment()
         {
             AltProfileForm form = Show(Point(100, 1000, 0), Point(100, 1010, 100), Point(100, 1020, 200), Point(100, 1030, 100));
+            UI.Run(() => chart.isShownAltitude = false);
             int blue = 0;
-            UI.Run(() =>
+            using (Bitmap bitmap = Paint())
             {
-                chart.isShownAltitude = false;
-                using (Bitmap bitmap = new Bitmap(440, 220))
+                for (int x = 0; x < bitmap.Width; x++)
                 {
-                    using (Graphics graphics = Graphics.FromImage(bitmap))
+                    for (int y = 0; y < bitmap.Height; y++)
                     {
-                        chart.SetWindowSize(new Rectangle(0, 0, 440, 220));
-                        chart.draw_something(graphics);
-                    }
-                    for (int x = 0; x < bitmap.Width; x++)
-                    {
-                        for (int y = 0; y < bitmap.Height; y++)
-                        {
-                            blue += bitmap.GetPixel(x, y).ToArgb() == Color.Blue.ToArgb() ? 1 : 0;
-                        }
+                        blue += bitmap.GetPixel(x, y).ToArgb() == Color.Blue.ToArgb() ? 1 : 0;
                     }
                 }
-            });
+            }
             Assert.True(blue > 300);
             Close(form);
         }
