@@ -13,12 +13,12 @@ namespace Tests
         const string Gpx = @"<?xml version='1.0'?>
 <gpx version='1.1' creator='test'>
   <metadata><name>m</name></metadata>
-  <wpt lat='49.1' lon='16.1'><name>A</name></wpt>
+  <wpt lat='49.1' lon='16.1'><name>A</name><link href='https://a.example/'><text>A</text></link></wpt>
   <wpt lat='49.2' lon='16.2'/>
-  <rte><rtept lat='50' lon='14'/><rtept lat='50.5' lon='14.5'><ele>300</ele></rtept></rte>
-  <trk><name>Walk</name>
+  <rte><link href='https://r.example/'><text>R</text></link><rtept lat='50' lon='14'/><rtept lat='50.5' lon='14.5'><ele>300</ele></rtept></rte>
+  <trk><name>Walk</name><link href='https://t.example/'><text>T</text><type>text/html</type></link>
     <trkseg>
-      <trkpt lat='48' lon='17'><ele>200.5</ele><time>2020-01-01T12:00:00Z</time></trkpt>
+      <trkpt lat='48' lon='17'><ele>200.5</ele><link href='https://p.example/'><text>P</text></link><time>2020-01-01T12:00:00Z</time></trkpt>
       <trkpt lat='48.1' lon='17.1'><extensions><trkpt lat='1' lon='1'/></extensions></trkpt>
     </trkseg>
     <extensions><trkseg><trkpt lat='2' lon='2'/></trkseg></extensions>
@@ -112,10 +112,13 @@ namespace Tests
         [Fact]
         public void PreviewIsSentOnLoadAndSelectingAnEntryMovesToItsFirstPoint()
         {
+            string file = Write(Gpx);
             UI.Run(() =>
             {
-                UI.Fill("File", Write(Gpx))(dialog);
+                UI.Fill("File", file)(dialog);
                 UI.Click("Load")(dialog);
+                // The loaded file is closed again: it can be written at once.
+                File.WriteAllText(file, Gpx);
                 UI.Select("Tracks and routes", 1)(dialog);
                 dialog.Close();
             });
@@ -151,6 +154,21 @@ namespace Tests
             Assert.Equal(new DateTime(2020, 1, 1, 12, 0, 10, DateTimeKind.Utc), last.Time);
             Assert.Equal(DateTimeKind.Utc, last.Time.Kind);
             Assert.False(reader.Routes[0].hasSetAttribute(TrackAttributes.Name));
+            Assert.Equal(new[] { "https://a.example/", "https://r.example/", "https://t.example/", "https://p.example/" },
+                new[] { reader.Waypoints[0].Links[0], reader.Routes[0].Links[0], track.Links[0], track.Segments[0].Waypoints[0].Links[0] });
+        }
+
+        [Fact]
+        public void WriterWritesLinksAndZeroValuesSoThatTheReaderReadsThemBack()
+        {
+            string file = Write("");
+            var point = new Waypoint { Lat = 49, Lon = 16, Ele = 0, HDOP = 0, AgeOfDGPSData = 0, Links = new List<string> { "https://a.example/" } };
+            new GPXWriter(file) { Waypoints = new List<Waypoint> { point } }.Save();
+            var reader = new GPXReader(file);
+            reader.Load();
+            Waypoint read = reader.Waypoints[0];
+            Assert.Equal(new object[] { 0.0, 0.0, 0.0, "https://a.example/" },
+                new object[] { read.Ele, read.HDOP, read.AgeOfDGPSData, read.Links[0] });
         }
     }
 }

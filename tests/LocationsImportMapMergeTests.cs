@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
 using DialogStore;
 using Xunit;
 
@@ -92,17 +93,24 @@ namespace Tests
         }
 
         [Fact]
-        public void MergeTracksListsEachSelectedTrackOnceAndNeedsTwo()
+        public unsafe void MergeTracksListsEachSelectedTrackOnceAndNeedsTwo()
         {
             var selected = new Queue<int>(new[] { 4, -1, 4, 9 });
             var merged = new List<string>();
             var merge = new MergeTracks();
-            merge.Init(() => selected.Dequeue(), (ids, count) => merged.Add(string.Join(" ", ids) + " / " + count));
+            ShowMergedResults show = (ids, count) => merged.Add(string.Join(" ", ids) + " / " + count);
+            merge.Init(() => selected.Dequeue(), show);
             Assert.Equal(0, UI.Drive(() => merge.ShowDialog(UI.Hwnd),
                 UI.Click("Add"), UI.Click("OK"), UI.Message, UI.Click("Add"), UI.Message, UI.Click("Add"), UI.Click("Add"),
                 form => Assert.Equal(2, UI.Find<System.Windows.Forms.ListBox>(form, "Tracks to merge").Items.Count), UI.Click("OK")));
             Assert.Equal(new[] { "4 9 / 2" }, merged);
             Assert.Equal(1, UI.Drive(() => merge.ShowDialog(UI.Hwnd), UI.Click("Cancel")));
+
+            // Called from native code, the results callback gets as many ids as the count says.
+            int[] three = { 4, 9, 11 };
+            fixed (int* first = three)
+                ((delegate* unmanaged[Cdecl]<int*, int, void>)Marshal.GetFunctionPointerForDelegate(show))(first, 3);
+            Assert.Equal("4 9 11 / 3", merged[1]);
         }
     }
 }

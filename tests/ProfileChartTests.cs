@@ -145,6 +145,31 @@ namespace Tests
         }
 
         [Fact]
+        public void ANewTrackDropsTheOldSelectionAndAClosedChartStillTakesAnInterval()
+        {
+            AltProfileForm form = Show(Regular(100, 110, 105, 120, 115));
+            UI.Run(() =>
+            {
+                chart.SetIntervalFromExternal(1, 4);
+                chart.ClearTrackData();
+                chart.InitializeTrackData(2, 1);
+                foreach (AltitudeProfile.TrackItem item in Regular(100, 110))
+                {
+                    chart.SetTrackData(item);
+                }
+                chart.AllInitDataInserted();
+                calls.Clear();
+                chart.PaintEvent(IntPtr.Zero);
+            });
+            Assert.Empty(calls);
+            Assert.Equal(100, Draw().distance);
+            Close(form);
+            calls.Clear();
+            UI.Run(() => chart.SetIntervalFromExternal(0, 1));
+            Assert.Equal(new[] { "interval 0 1", "cross 49 1", "cross 49 1.01" }, calls);
+        }
+
+        [Fact]
         public void LiveTrackGrowsPointByPoint()
         {
             AltProfileForm form = Show();

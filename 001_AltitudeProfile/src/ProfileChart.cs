@@ -191,10 +191,10 @@ namespace AltitudeProfile
             }
             if (left_boundary != -1 && right_boundary != -1)
             {
-                set_active_interval_fun(left_boundary, right_boundary);
+                set_active_interval_fun?.Invoke(left_boundary, right_boundary);
             } else if (last_selected_point != null && last_selected_point.date != 0)
             {
-                set_active_interval_fun(0, -1);
+                set_active_interval_fun?.Invoke(0, -1);
             }
             
         }
@@ -206,7 +206,7 @@ namespace AltitudeProfile
         public int SetIntervalFromExternal(int start_idx, int stop_idx)
         {
             SetBoundaryByIdx(start_idx, stop_idx);
-            NeedRedraw(this, new EventArgs());
+            NeedRedraw?.Invoke(this, new EventArgs());
             return 0;
         }
         public int PaintEvent(IntPtr hdc)
@@ -312,6 +312,8 @@ namespace AltitudeProfile
             additional_altitudes = null;
             additional_altitudes_pos = 0;
             active_track = null;
+            left_boundary = right_boundary = -1;
+            last_selected_point = null;
             draw_start_idx = 0;
             draw_date_start = 0;
             date_start = 0;
@@ -335,10 +337,11 @@ namespace AltitudeProfile
             }
 
             // Moves the first drawn index forward so the window covers at most show_mode_amount
-            // seconds back from the newest point.
+            // seconds back from the newest point, counted without breaks on that axis, as
+            // FindStartPosition counts them.
             if (show_mode_amount != -1)
             {
-                while (track.date - active_track[draw_start_idx].date > show_mode_amount)
+                while ((xaxis == XAxisValues.ElapsedTimeNoBreaks ? time_no_breaks_stop - active_track[draw_start_idx].time_from_start : track.date - active_track[draw_start_idx].date) > show_mode_amount)
                 {
                     draw_start_idx++;
                 }
@@ -897,6 +900,7 @@ namespace AltitudeProfile
                 }
 
                 this.DrawAxes(g);
+                pen_red.Dispose(); pen_magenta.Dispose(); pen_dark_red.Dispose(); pen_blue.Dispose();
                 double x_len1 = 0;
                 if (boundary_avail)
                 {
@@ -1018,10 +1022,8 @@ namespace AltitudeProfile
             StringFormat FormVertical = new StringFormat(StringFormatFlags.DirectionVertical);
             double x_mul, min_show_val, max_show_val;
 
-            if (!ComputeSteps(height, active_min_height, active_max_height, 125, ref steps, multiplier, out min_show_val, out max_show_val, out x_mul))
-            {
-                return;
-            }
+            // A height range too small for ticks leaves x_mul at 0, so only the axis line is drawn.
+            ComputeSteps(height, active_min_height, active_max_height, 125, ref steps, multiplier, out min_show_val, out max_show_val, out x_mul);
 
             g.DrawLine(pen_black, new Point(margin, 0), new Point(margin, height - margin));
 

@@ -252,11 +252,11 @@ namespace DialogStore
         public void Load()
         {
             // Clearing the resolver stops the reader from fetching any external DTD or entity
-            // referenced by the file.
-            xml = new XmlTextReader(filename) { XmlResolver = null };
-
+            // referenced by the file. The reader, and with it the file, is closed when reading
+            // ends, also when it throws.
             // Only gpx elements are processed; any other top-level element is skipped with its
             // contents. Several gpx elements would all be appended to the same lists.
+            using (xml = new XmlTextReader(filename) { XmlResolver = null })
             while (xml.Read())
             {
                 switch (xml.NodeType)

@@ -16,7 +16,7 @@ public delegate int GetTrackToMerge ();
 /// </summary>
 [UnmanagedFunctionPointer (CallingConvention.Cdecl)]
 public delegate void ShowMergedResults (
-  [MarshalAs (UnmanagedType.LPArray, ArraySubType = UnmanagedType.I4)] int[] tracks_list,
+  [MarshalAs (UnmanagedType.LPArray, ArraySubType = UnmanagedType.I4, SizeParamIndex = 1)] int[] tracks_list,
   int tracks_list_cnt);
 
 public interface IMergeTracks

@@ -163,9 +163,10 @@ namespace DialogStore{
 								Src = xml.ReadString();
 							break;
 							case "link":
-								links.Add(xml.ReadString());
+								links.Add(xml.GetAttribute("href"));
 								Links = links;
-							break;
+								xml.Skip();
+							continue;
 							case "number":
 								Number = int.Parse(xml.ReadString());
 							break;

@@ -113,11 +113,13 @@ namespace DialogStore
                                 Src = xml.ReadString();
                                 break;
                             case "link":
-                                // Each link element adds one entry; assigning the list back only
-                                // sets the Links flag so the getter stops throwing.
-                                links.Add(xml.ReadString());
+                                // Each link element adds its href; assigning the list back only
+                                // sets the Links flag so the getter stops throwing. Skip passes
+                                // its text and type children.
+                                links.Add(xml.GetAttribute("href"));
                                 Links = links;
-                                break;
+                                xml.Skip();
+                                continue;
                             case "number":
                                 // Throws FormatException on a non-integer or empty number element,
                                 // which aborts the whole import.

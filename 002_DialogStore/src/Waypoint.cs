@@ -347,12 +347,14 @@ namespace DialogStore {
 								Src = xml.ReadString();
 							break;
 							case "link":
-								// Each link element appends to the same list. Reassigning the list
-								// sets the flag, so with two link elements Links holds both, in
-								// document order.
-								links.Add(xml.ReadString());
+								// Each link element appends its href to the same list. Reassigning
+								// the list sets the flag, so with two link elements Links holds both,
+								// in document order. Skip moves past the link with its text and type
+								// children, so the shared Read below must not run for it.
+								links.Add(xml.GetAttribute("href"));
 								Links = links;
-							break;
+								xml.Skip();
+							continue;
 							case "sym":
 								Sym = xml.ReadString();
 							break;

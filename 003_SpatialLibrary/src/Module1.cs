@@ -1049,7 +1049,7 @@ internal partial class Module1
             do
             {
                 a = (ay*)((nint)a - 28);
-                fer((ay*)((nint)b + (nint)a), a);
+                feq((ay*)((nint)b + (nint)a), a);
             } while (a != _First);
         }
         return c;
