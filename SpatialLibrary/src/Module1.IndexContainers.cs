@@ -12,7 +12,7 @@ internal partial class Module1
     /// Writes the same pointer into _Count consecutive slots. A count of zero writes nothing. The
     /// allocator argument is not used.
     /// </summary>
-    internal static unsafe void FillNCopies(Entry** _First, uint _Count, Entry** _Val, std.SwapHelperKappa* _Al)
+    internal static unsafe void FillNCopies(Entry** _First, uint _Count, Entry** _Val, std.EntryAllocator* _Al)
     {
         for (; _Count > 0u; _Count--, _First++)
         {
@@ -24,7 +24,7 @@ internal partial class Module1
     /// The elements are raw pointers, so no destructor runs and the pointed-to entries are not
     /// freed.
     /// </summary>
-    internal static unsafe void DestroyRange(Entry** _First, Entry** _Last, std.SwapHelperKappa* _Al)
+    internal static unsafe void DestroyRange(Entry** _First, Entry** _Last, std.EntryAllocator* _Al)
     {
     }
 
@@ -75,7 +75,7 @@ internal partial class Module1
     /// <summary>
     /// Returns the pointer unchanged. The allocator argument is not used.
     /// </summary>
-    internal static unsafe std.PointerWrapper* UncheckedPointer(std.PointerWrapper* pointer, std.SwapHelperKappa* allocator)
+    internal static unsafe std.PointerWrapper* UncheckedPointer(std.PointerWrapper* pointer, std.EntryAllocator* allocator)
     {
         return pointer;
     }
@@ -122,7 +122,7 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe std.LongAllocator* AllocatorRebind(std.LongAllocator* allocator, std.SwapHelperEta* other)
+    internal static unsafe std.LongAllocator* AllocatorRebind(std.LongAllocator* allocator, std.OtherAllocator* other)
     {
         return allocator;
     }
@@ -132,7 +132,7 @@ internal partial class Module1
         return default(std._Scalar_ptr_iterator_tag);
     }
 
-    internal static unsafe void FillNCheckedEntry(Entry** _First, uint _Count, Entry** _Val, std.SwapHelperKappa* allocator, std._Scalar_ptr_iterator_tag pointerTag, std._Range_checked_iterator_tag checkedTag)
+    internal static unsafe void FillNCheckedEntry(Entry** _First, uint _Count, Entry** _Val, std.EntryAllocator* allocator, std._Scalar_ptr_iterator_tag pointerTag, std._Range_checked_iterator_tag checkedTag)
     {
         for (; _Count > 0u; _Count--, _First++)
         {
@@ -140,11 +140,11 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void DestroyRangeTagged(Entry** _First, Entry** _Last, std.SwapHelperKappa* _Al, std._Scalar_ptr_iterator_tag pointerTag)
+    internal static unsafe void DestroyRangeTagged(Entry** _First, Entry** _Last, std.EntryAllocator* _Al, std._Scalar_ptr_iterator_tag pointerTag)
     {
     }
 
-    internal static unsafe Entry** MoveRangeEntry(Entry** _First, Entry** _Last, Entry** _Dest, std.SwapHelperKappa* _Al)
+    internal static unsafe Entry** MoveRangeEntry(Entry** _First, Entry** _Last, Entry** _Dest, std.EntryAllocator* _Al)
     {
         uint count = (uint)(_Last - _First);
         int bytes = (int)count * sizeof(Entry*);
@@ -231,7 +231,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe Entry** MoveRangeEntryChecked(Entry** _First, Entry** _Last, Entry** _Dest, std.SwapHelperKappa* _Al, std._Undefined_move_tag moveTag, std._Range_checked_iterator_tag checkedTag)
+    internal static unsafe Entry** MoveRangeEntryChecked(Entry** _First, Entry** _Last, Entry** _Dest, std.EntryAllocator* _Al, std._Undefined_move_tag moveTag, std._Range_checked_iterator_tag checkedTag)
     {
         uint count = (uint)(_Last - _First);
         int bytes = (int)count * sizeof(Entry*);
@@ -285,7 +285,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe Entry** MoveRangeEntryPlain(Entry** _First, Entry** _Last, Entry** _Dest, std.SwapHelperKappa* _Al)
+    internal static unsafe Entry** MoveRangeEntryPlain(Entry** _First, Entry** _Last, Entry** _Dest, std.EntryAllocator* _Al)
     {
         uint count = (uint)(_Last - _First);
         int bytes = (int)count * sizeof(Entry*);
@@ -317,7 +317,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe Entry** MoveRangeEntryScalar(Entry** _First, Entry** _Last, Entry** _Dest, std.SwapHelperKappa* allocator, std._Scalar_ptr_iterator_tag pointerTag, std._Range_checked_iterator_tag checkedTag)
+    internal static unsafe Entry** MoveRangeEntryScalar(Entry** _First, Entry** _Last, Entry** _Dest, std.EntryAllocator* allocator, std._Scalar_ptr_iterator_tag pointerTag, std._Range_checked_iterator_tag checkedTag)
     {
         uint count = (uint)(_Last - _First);
         int bytes = (int)count * sizeof(Entry*);
@@ -337,8 +337,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Allocates 52 bytes and constructs the buffer in place with cxf. If the allocation returns
-    /// null, the result is null and cxf is not called.
+    /// Allocates 52 bytes and constructs the buffer in place with ConstructRandomEvictionsBuffer. If
+    /// the allocation returns null, the result is null and ConstructRandomEvictionsBuffer is not
+    /// called.
     /// </summary>
     internal static unsafe IBuffer* CreateRandomEvictionsBuffer(SpatialIndex.IStorageManager* @in, PropertySet* in2)
     {
@@ -347,9 +348,10 @@ internal partial class Module1
         RandomEvictionsBuffer* buffer;
         try
         {
-            buffer = memory != null ? cxf(memory, @in, in2) : null;
-            // This is set only after cxf returns, so if construction throws, the finally block
-            // frees the raw memory and the exception continues up to the caller.
+            buffer = memory != null ? ConstructRandomEvictionsBuffer(memory, @in, in2) : null;
+            // This is set only after ConstructRandomEvictionsBuffer returns, so if construction
+            // throws, the finally block frees the raw memory and the exception continues up to the
+            // caller.
             constructed = true;
         }
         finally
@@ -364,7 +366,7 @@ internal partial class Module1
 
     internal static unsafe void DisposeBuffer(RandomEvictionsBuffer* buffer)
     {
-        bsz((SpatialIndex.StorageManager.Buffer*)buffer);
+        DestructBuffer((SpatialIndex.StorageManager.Buffer*)buffer);
     }
 
     /// <summary>
@@ -388,7 +390,7 @@ internal partial class Module1
 
     internal static unsafe std.ListCore.iterator* AdvanceListIterator(std.ListCore.iterator* iterator)
     {
-        cxt((std.ListCore.const_iterator*)iterator);
+        IncrementListIterator((std.ListCore.const_iterator*)iterator);
         return iterator;
     }
 
@@ -402,11 +404,11 @@ internal partial class Module1
 
     internal static unsafe std.ListCore.const_iterator* AdvanceListConstIterator(std.ListCore.const_iterator* iterator)
     {
-        cxt(iterator);
+        IncrementListIterator(iterator);
         return iterator;
     }
 
-    internal static unsafe uint ListSizeBaseMax(std.SwapHelperAlpha* list)
+    internal static unsafe uint ListSizeBaseMax(std.ListAllocator* list)
     {
         return 268435455u;
     }
@@ -425,7 +427,7 @@ internal partial class Module1
     }
 
     [SpecialName]
-    internal static unsafe std.SwapHelperLambda* SpecialPtrAssign(std.SwapHelperLambda* left, std.SwapHelperLambda* right)
+    internal static unsafe std.NodePointerAllocator* SpecialPtrAssign(std.NodePointerAllocator* left, std.NodePointerAllocator* right)
     {
         return left;
     }
@@ -444,12 +446,12 @@ internal partial class Module1
 
     internal static unsafe void VectorCoreAssign(std.VectorCore* vector, SpatialIndex.RTree.Node** _Val)
     {
-        dao((std.ObRange*)vector, _Val);
+        AssignNodeRange((std.ObRange*)vector, _Val);
     }
 
     internal static unsafe void ReleaseLinkedNode(LinkedNode* node)
     {
-        dap(node);
+        DestructLinkedNode(node);
     }
 
     internal static unsafe SpatialIndex.RTree.Node* LinkedNodeValue(LinkedNode* node)
@@ -459,7 +461,7 @@ internal partial class Module1
 
     internal static unsafe void ReleaseNodeSlot(NodeSlot* slot)
     {
-        dau(slot);
+        DestructNodeSlot(slot);
     }
 
     internal static unsafe Tools.Geometry.Region* NodeSlotRegion(NodeSlot* slot)
@@ -481,7 +483,7 @@ internal partial class Module1
 
     internal static unsafe void ReleaseObjectList(BufferLayout* list)
     {
-        daw(list);
+        DestructObjectList(list);
     }
 
     internal static unsafe IObjectStream* ObjectListStream(BufferLayout* list)
@@ -531,7 +533,7 @@ internal partial class Module1
 
     internal static unsafe void ReleaseNodeRecord(NodeRecord* record)
     {
-        dbi(record);
+        DestructNodeRecord(record);
     }
 
     internal static unsafe SpatialIndex.IData* NodeRecordData(NodeRecord* record)
@@ -635,8 +637,8 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// The three pointers are reset first, so the vector is empty when capacity is zero or when dby
-    /// is reached. A zero capacity returns false without allocating.
+    /// The three pointers are reset first, so the vector is empty when capacity is zero or when
+    /// ThrowNodeVectorTooLong is reached. A zero capacity returns false without allocating.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool NodeVectorReserve(std.NodeVector* vector, uint _Capacity)
@@ -652,11 +654,11 @@ internal partial class Module1
         // the byte size.
         if (_Capacity > 357913941u)
         {
-            dby();
+            ThrowNodeVectorTooLong();
         }
         // First and last both start at the new block, so the vector holds no records, and
         // end-of-storage is capacity * 12 bytes further on.
-        NodeRecord* records = dcb((std.SwapHelperMu*)((byte*)vector + 8), _Capacity);
+        NodeRecord* records = AllocateNodeRecords((std.NodeRecordAllocator*)((byte*)vector + 8), _Capacity);
         *(int*)((byte*)vector + 12) = (int)records;
         *(int*)((byte*)vector + 16) = (int)records;
         *(int*)((byte*)vector + 20) = (int)((byte*)records + (int)_Capacity * 12);
@@ -664,8 +666,8 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// dbi runs on each constructed record in [first, last) before the block is freed. The pointers
-    /// are zeroed afterwards, so calling this twice is harmless.
+    /// DestructNodeRecord runs on each constructed record in [first, last) before the block is
+    /// freed. The pointers are zeroed afterwards, so calling this twice is harmless.
     /// </summary>
     internal static unsafe void NodeVectorClear(std.NodeVector* vector)
     {
@@ -675,7 +677,7 @@ internal partial class Module1
             NodeRecord* last = (NodeRecord*)*(int*)((byte*)vector + 16);
             for (NodeRecord* record = (NodeRecord*)first; record != last; record = (NodeRecord*)((byte*)record + 12))
             {
-                dbi(record);
+                DestructNodeRecord(record);
             }
             delete((void*)*(int*)((byte*)vector + 12));
         }
@@ -688,7 +690,7 @@ internal partial class Module1
     /// The 4-byte proxy stores a pointer back to the holder. If allocation returns null, the holder
     /// receives null. If anything throws before constructed is set, the proxy memory is freed.
     /// </summary>
-    internal static unsafe std.ContainerPtr* CreateContainerPtr(std.ContainerPtr* holder, std.SwapHelperMu* _Al)
+    internal static unsafe std.ContainerPtr* CreateContainerPtr(std.ContainerPtr* holder, std.NodeRecordAllocator* _Al)
     {
         void* memory = @new(4u);
         bool constructed = false;
@@ -722,18 +724,18 @@ internal partial class Module1
         delete((void*)*(int*)holder);
     }
 
-    internal static unsafe std.SwapHelperMu* AllocatorPtrCopy(std.SwapHelperMu* allocator)
+    internal static unsafe std.NodeRecordAllocator* AllocatorPtrCopy(std.NodeRecordAllocator* allocator)
     {
         return allocator;
     }
 
     [SpecialName]
-    internal static unsafe std.SwapHelperMu* AllocatorPtrAssign(std.SwapHelperMu* left, std.SwapHelperMu* right)
+    internal static unsafe std.NodeRecordAllocator* AllocatorPtrAssign(std.NodeRecordAllocator* left, std.NodeRecordAllocator* right)
     {
         return left;
     }
 
-    internal static unsafe void AssignNodePtr(std.SwapHelperLambda* allocator, SpatialIndex.RTree.Node** _Ptr, SpatialIndex.RTree.Node** _Val)
+    internal static unsafe void AssignNodePtr(std.NodePointerAllocator* allocator, SpatialIndex.RTree.Node** _Ptr, SpatialIndex.RTree.Node** _Val)
     {
         if (_Ptr != null)
         {
@@ -803,17 +805,17 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Runs dbi on each 12-byte record but does not free the storage they sit in.
+    /// Runs DestructNodeRecord on each 12-byte record but does not free the storage they sit in.
     /// </summary>
     internal static unsafe void DestroyNodeRange(std.NodeVector* vector, NodeRecord* _First, NodeRecord* _Last)
     {
         for (NodeRecord* record = _First; record != _Last; record = (NodeRecord*)((byte*)record + 12))
         {
-            dbi(record);
+            DestructNodeRecord(record);
         }
     }
 
-    internal static unsafe std.PairPtr* CreatePairPtr(std.PairPtr* holder, std.SwapHelperMu* _Al)
+    internal static unsafe std.PairPtr* CreatePairPtr(std.PairPtr* holder, std.NodeRecordAllocator* _Al)
     {
         void* memory = @new(4u);
         bool constructed = false;
@@ -842,7 +844,7 @@ internal partial class Module1
         return holder;
     }
 
-    internal static unsafe void DeallocateNodeRecords(std.SwapHelperMu* allocator, NodeRecord* _Ptr, uint count)
+    internal static unsafe void DeallocateNodeRecords(std.NodeRecordAllocator* allocator, NodeRecord* _Ptr, uint count)
     {
         delete(_Ptr);
     }

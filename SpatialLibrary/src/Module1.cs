@@ -29,7 +29,7 @@ internal partial class Module1
     /// memmove_s allows source and destination to overlap. The returned pointer is one past the
     /// last slot written. Example: 3 pointers move 12 bytes and return _Dest + 12.
     /// </summary>
-    internal static unsafe PQEntry** CopyPointerRange(PQEntry** _First, PQEntry** _Last, PQEntry** _Dest, SwapHelperChi* __unnamed003, _Scalar_ptr_iterator_tag __unnamed004, _Range_checked_iterator_tag __unnamed005)
+    internal static unsafe PQEntry** CopyPointerRange(PQEntry** _First, PQEntry** _Last, PQEntry** _Dest, PQEntryAllocator* __unnamed003, _Scalar_ptr_iterator_tag __unnamed004, _Range_checked_iterator_tag __unnamed005)
     {
         int a;
         uint b = (uint)(((int)((nint)_Last) - (int)((nint)_First)) >> 2);
@@ -61,7 +61,7 @@ internal partial class Module1
         {
             if (b != null)
             {
-                c = eiv(b, a, 1);
+                c = CopyConstructLineSegment(b, a, 1);
             }
             else
             {
@@ -110,8 +110,8 @@ internal partial class Module1
         {
             // The fields are zeroed after freeing and before allocating, so an allocation failure
             // leaves null pointers rather than freed ones.
-            fcw((void*)(*(int*)((nint)a + 12)));
-            fcw((void*)(*(int*)((nint)a + 16)));
+            DeleteArray((void*)(*(int*)((nint)a + 12)));
+            DeleteArray((void*)(*(int*)((nint)a + 16)));
             *(int*)((nint)a + 12) = 0;
             *(int*)((nint)a + 16) = 0;
             *(int*)((nint)a + 8) = (int)dimension;
@@ -128,7 +128,7 @@ internal partial class Module1
                 d = uint.MaxValue;
             }
 
-            *(int*)((nint)a + 12) = (int)fde(d);
+            *(int*)((nint)a + 12) = (int)NewArray(d);
             c = (uint)(*(int*)((nint)a + 8));
             if (c <= 536870911u)
             {
@@ -139,7 +139,7 @@ internal partial class Module1
                 b = uint.MaxValue;
             }
 
-            *(int*)((nint)a + 16) = (int)fde(b);
+            *(int*)((nint)a + 16) = (int)NewArray(b);
         }
     }
 
@@ -152,7 +152,7 @@ internal partial class Module1
         {
             if (b != null)
             {
-                c = ekg(b, a, 1);
+                c = CopyConstructPoint(b, a, 1);
             }
             else
             {
@@ -195,7 +195,7 @@ internal partial class Module1
     {
         if (*(int*)((nint)a + 8) != (int)dimension)
         {
-            fcw((void*)(*(int*)((nint)a + 12)));
+            DeleteArray((void*)(*(int*)((nint)a + 12)));
             *(int*)((nint)a + 12) = 0;
             *(int*)((nint)a + 8) = (int)dimension;
             uint b;
@@ -208,16 +208,17 @@ internal partial class Module1
                 b = uint.MaxValue;
             }
 
-            *(int*)((nint)a + 12) = (int)fde(b);
+            *(int*)((nint)a + 12) = (int)NewArray(b);
         }
     }
 
     /// <summary>
-    /// elm advances the 48-bit state held in three 16-bit words before any result is read.
+    /// AdvanceRand48State advances the 48-bit state held in three 16-bit words before any result is
+    /// read.
     /// </summary>
     internal static unsafe int nrand48(ushort* xseed)
     {
-        elm(xseed);
+        AdvanceRand48State(xseed);
         // Takes the top 31 state bits, word 2 shifted left 15 plus word 1 shifted right 1, so the
         // result is always in 0..2^31-1.
         return (*(ushort*)((nint)xseed + 2) >>> 1) + (int)*(ushort*)((nint)xseed + 4) * 32768;
@@ -225,7 +226,7 @@ internal partial class Module1
 
     internal static unsafe int jrand48(ushort* xseed)
     {
-        elm(xseed);
+        AdvanceRand48State(xseed);
         // Takes the top 32 state bits. The int product wraps for word 2 values of 32768 and above,
         // so the result covers the whole signed range.
         return *(ushort*)((nint)xseed + 4) * 65536 + *(ushort*)((nint)xseed + 2);
@@ -233,7 +234,7 @@ internal partial class Module1
 
     internal static unsafe double erand48(ushort* xseed)
     {
-        elm(xseed);
+        AdvanceRand48State(xseed);
         // Sums word 2 * 2^-16, word 1 * 2^-32 and word 0 * 2^-48, giving a value in [0, 1).
         double a = ldexp(*(ushort*)((nint)xseed + 2), -32) + ldexp(*xseed, -48);
         return ldexp(*(ushort*)((nint)xseed + 4), -16) + a;
@@ -248,7 +249,7 @@ internal partial class Module1
         {
             if (b != null)
             {
-                c = eln(b, a, 1);
+                c = CopyConstructRegion(b, a, 1);
             }
             else
             {
@@ -280,8 +281,8 @@ internal partial class Module1
     {
         if (*(int*)((nint)a + 8) != (int)dimension)
         {
-            fcw((void*)(*(int*)((nint)a + 12)));
-            fcw((void*)(*(int*)((nint)a + 16)));
+            DeleteArray((void*)(*(int*)((nint)a + 12)));
+            DeleteArray((void*)(*(int*)((nint)a + 16)));
             *(int*)((nint)a + 12) = 0;
             *(int*)((nint)a + 16) = 0;
             *(int*)((nint)a + 8) = (int)dimension;
@@ -295,7 +296,7 @@ internal partial class Module1
                 d = uint.MaxValue;
             }
 
-            *(int*)((nint)a + 12) = (int)fde(d);
+            *(int*)((nint)a + 12) = (int)NewArray(d);
             c = (uint)(*(int*)((nint)a + 8));
             if (c <= 536870911u)
             {
@@ -306,7 +307,7 @@ internal partial class Module1
                 b = uint.MaxValue;
             }
 
-            *(int*)((nint)a + 16) = (int)fde(b);
+            *(int*)((nint)a + 16) = (int)NewArray(b);
         }
     }
 
@@ -505,11 +506,11 @@ internal partial class Module1
 
         }
         *(int*)a = (int)b;
-        // Raises through enl only when a non-null source gave a null copy, meaning the allocation
-        // failed.
+        // Raises through AtlThrow only when a non-null source gave a null copy, meaning the
+        // allocation failed.
         if ((sbyte)(*(int*)src == 0 ? 1 : 0) == 0 && (sbyte)(b == null ? 1 : 0) != 0)
         {
-            enl(-2147024882);
+            AtlThrow(-2147024882);
         }
         return a;
     }
@@ -540,12 +541,12 @@ internal partial class Module1
         *(short*)a = 0;
         int b = VariantCopy((tagVARIANT*)a, (tagVARIANT*)varSrc);
         // On failure the variant is left with type 10 and the failure code in its value field
-        // before enl raises it.
+        // before AtlThrow raises it.
         if (b < 0)
         {
             *(short*)a = 10;
             *(int*)((nint)a + 8) = b;
-            enl(b);
+            AtlThrow(b);
         }
         return a;
     }
@@ -562,7 +563,7 @@ internal partial class Module1
         {
             *(short*)a = 10;
             *(int*)((nint)a + 8) = b;
-            enl(b);
+            AtlThrow(b);
         }
     }
 
@@ -596,11 +597,11 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Registers epj with _atexit_m.
+    /// Registers ExitHandler with _atexit_m.
     /// </summary>
     internal static unsafe void RegisterExitHandler()
     {
-        _atexit_m((delegate* <void>)(&epj));
+        _atexit_m((delegate* <void>)(&ExitHandler));
     }
 
     /// <summary>
@@ -632,7 +633,7 @@ internal partial class Module1
         *(int*)((nint)a + 4) = 0;
     }
 
-    internal static unsafe uint GetElementCount(yk* a)
+    internal static unsafe uint GetElementCount(ElementVector* a)
     {
         return (uint)(((int)(*(int*)((nint)a + 16)) - (int)(*(int*)((nint)a + 12))) / 28);
     }
@@ -641,28 +642,28 @@ internal partial class Module1
     /// Positions at or past the used end go to _invalid_parameter_noinfo; elements are 28 bytes
     /// apart.
     /// </summary>
-    internal static unsafe ay* GetElementAt(yk* a, uint _Pos)
+    internal static unsafe Element* GetElementAt(ElementVector* a, uint _Pos)
     {
         if (_Pos >= (uint)(((int)(*(int*)((nint)a + 16)) - (int)(*(int*)((nint)a + 12))) / 28))
         {
             _invalid_parameter_noinfo();
         }
 
-        return (ay*)((int)(_Pos * 28u) + *(int*)((nint)a + 12));
+        return (Element*)((int)(_Pos * 28u) + *(int*)((nint)a + 12));
     }
 
-    internal static unsafe void ReleaseBuffer(zl* a)
+    internal static unsafe void ReleaseContainerAux(ElementAuxHolder* a)
     {
         delete((void*)(*(int*)a));
     }
 
-    internal static unsafe SwapHelperPsi* GetSelf(SwapHelperPsi* a)
+    internal static unsafe ElementAllocator* GetSelf(ElementAllocator* a)
     {
         return a;
     }
 
     [SpecialName]
-    internal static unsafe SwapHelperPsi* AssignSelf(SwapHelperPsi* a, SwapHelperPsi* b)
+    internal static unsafe ElementAllocator* AssignSelf(ElementAllocator* a, ElementAllocator* b)
     {
         return a;
     }
@@ -671,7 +672,7 @@ internal partial class Module1
     /// Measures from begin to the capacity end at +20, not the used end at +16, and gives 0 when no
     /// buffer exists.
     /// </summary>
-    internal static unsafe uint GetCount(yk* a)
+    internal static unsafe uint GetCount(ElementVector* a)
     {
         uint b = (uint)(*(int*)((nint)a + 12));
         int c;
@@ -687,9 +688,9 @@ internal partial class Module1
         return (uint)c;
     }
 
-    internal static unsafe zm* GetBeginIterator(yk* a, zm* b)
+    internal static unsafe ElementIterator* GetBeginIterator(ElementVector* a, ElementIterator* b)
     {
-        ay* c = (ay*)(*(int*)((nint)a + 12));
+        Element* c = (Element*)(*(int*)((nint)a + 12));
         *(int*)b = 0;
         if (!((uint)c <= (uint)(*(int*)((nint)a + 16))))
         {
@@ -701,9 +702,9 @@ internal partial class Module1
         return b;
     }
 
-    internal static unsafe zm* GetEndIterator(yk* a, zm* b)
+    internal static unsafe ElementIterator* GetEndIterator(ElementVector* a, ElementIterator* b)
     {
-        ay* c = (ay*)(*(int*)((nint)a + 16));
+        Element* c = (Element*)(*(int*)((nint)a + 16));
         *(int*)b = 0;
         if (!((uint)(*(int*)((nint)a + 12)) <= (uint)c))
         {
@@ -721,7 +722,7 @@ internal partial class Module1
     /// 28.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool ReserveCapacity(yk* a, uint _Capacity)
+    internal static unsafe bool ReserveCapacity(ElementVector* a, uint _Capacity)
     {
         *(int*)((nint)a + 12) = 0;
         *(int*)((nint)a + 16) = 0;
@@ -734,10 +735,10 @@ internal partial class Module1
         // (153391689 * 28 = 4294967292).
         if (153391689u < _Capacity)
         {
-            eqy();
+            ThrowElementVectorTooLong();
         }
 
-        ay* b = eqt((SwapHelperPsi*)((nint)a + 8), _Capacity);
+        Element* b = AllocateElements((ElementAllocator*)((nint)a + 8), _Capacity);
         *(int*)((nint)a + 12) = (int)b;
         *(int*)((nint)a + 16) = (int)b;
         *(int*)((nint)a + 20) = (int)((int)_Capacity * 28 + (nint)b);
@@ -748,21 +749,21 @@ internal partial class Module1
     /// Every element is destroyed before the buffer is freed, and all three pointers are cleared
     /// afterwards even when no buffer existed.
     /// </summary>
-    internal static unsafe void ReleaseElements(yk* a)
+    internal static unsafe void ReleaseElements(ElementVector* a)
     {
-        ay* b;
-        ay* c;
+        Element* b;
+        Element* c;
         uint d = (uint)(*(int*)((nint)a + 12));
         if (d != 0u)
         {
-            c = (ay*)(*(int*)((nint)a + 16));
-            b = (ay*)d;
+            c = (Element*)(*(int*)((nint)a + 16));
+            b = (Element*)d;
             if (b != c)
             {
                 do
                 {
-                    fcu(b);
-                    b = (ay*)((nint)b + 28);
+                    DestructElement(b);
+                    b = (Element*)((nint)b + 28);
                 } while (b != c);
             }
 
@@ -778,7 +779,7 @@ internal partial class Module1
     /// Allocates a 4-byte proxy that points back to the container and stores it in the container's
     /// first field; a failed allocation stores null.
     /// </summary>
-    internal static unsafe zl* AllocateContainerAux(zl* a, SwapHelperPsi* _Al)
+    internal static unsafe ElementAuxHolder* AllocateContainerAux(ElementAuxHolder* a, ElementAllocator* _Al)
     {
         void* b = @new(4u);
         _Aux_cont* c;
@@ -808,35 +809,35 @@ internal partial class Module1
         return a;
     }
 
-    internal static unsafe void ReleaseProxy(zn* a)
+    internal static unsafe void ReleaseProxy(ElementAuxHolderB* a)
     {
         delete((void*)(*(int*)a));
     }
 
-    internal static unsafe void DeallocateElements(SwapHelperPsi* a, ay* _Ptr, uint __unnamed001)
+    internal static unsafe void DeallocateElements(ElementAllocator* a, Element* _Ptr, uint __unnamed001)
     {
         delete((void*)_Ptr);
     }
 
-    internal static unsafe uint GetMaxSize(yk* a)
+    internal static unsafe uint GetMaxSize(ElementVector* a)
     {
         return 153391689u;
     }
 
-    internal static unsafe void DestroyRange(yk* a, ay* _First, ay* _Last)
+    internal static unsafe void DestroyRange(ElementVector* a, Element* _First, Element* _Last)
     {
-        ay* b = _First;
+        Element* b = _First;
         if (_First != _Last)
         {
             do
             {
-                fcu(b);
-                b = (ay*)((nint)b + 28);
+                DestructElement(b);
+                b = (Element*)((nint)b + 28);
             } while (b != _Last);
         }
     }
 
-    internal static unsafe zn* AllocateAuxContainer(zn* a, SwapHelperPsi* _Al)
+    internal static unsafe ElementAuxHolderB* AllocateAuxContainer(ElementAuxHolderB* a, ElementAllocator* _Al)
     {
         void* b = @new(4u);
         _Aux_cont* c;
@@ -870,7 +871,7 @@ internal partial class Module1
     /// The pointer must lie in [begin, end], end included; the iterator records the container's
     /// proxy so later comparisons can check that both come from the same container.
     /// </summary>
-    internal static unsafe zm* MakeIteratorFromPointer(zm* a, ay* _Ptr, _Container_base_aux* _Pvector)
+    internal static unsafe ElementIterator* MakeIteratorFromPointer(ElementIterator* a, Element* _Ptr, _Container_base_aux* _Pvector)
     {
         *(int*)a = 0;
         if (_Pvector == null || (uint)(*(int*)((nint)_Pvector + 12)) > (uint)_Ptr || !((uint)_Ptr <= (uint)(*(int*)((nint)_Pvector + 16))))
@@ -887,7 +888,7 @@ internal partial class Module1
     /// Both iterators must carry the same non-null proxy. The byte gap is divided by 28. Example:
     /// 56 bytes apart gives 2.
     /// </summary>
-    internal static unsafe int GetIteratorDistance(xw* a, xw* _Right)
+    internal static unsafe int GetIteratorDistance(ElementConstIterator* a, ElementConstIterator* _Right)
     {
         uint b = (uint)(*(int*)a);
         int c;
@@ -908,7 +909,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsIteratorNotEqual(xw* a, xw* _Right)
+    internal static unsafe bool IsIteratorNotEqual(ElementConstIterator* a, ElementConstIterator* _Right)
     {
         uint b = (uint)(*(int*)a);
         int c;
@@ -928,18 +929,18 @@ internal partial class Module1
         return (sbyte)((sbyte)(*(int*)((nint)a + 4) == *(int*)((nint)_Right + 4) ? 1 : 0) == 0 ? 1 : 0) != 0;
     }
 
-    internal static unsafe uint GetMaxCount(SwapHelperPsi* a)
+    internal static unsafe uint GetMaxCount(ElementAllocator* a)
     {
         return 153391689u;
     }
 
-    internal static unsafe zm* AdvanceIterator(zm* a, int _Off)
+    internal static unsafe ElementIterator* AdvanceIterator(ElementIterator* a, int _Off)
     {
-        erk((xw*)a, _Off);
+        AdvanceConstIterator((ElementConstIterator*)a, _Off);
         return a;
     }
 
-    internal static unsafe xw* MakeIterator(xw* a, ay* _Ptr, _Container_base_aux* _Pvector)
+    internal static unsafe ElementConstIterator* MakeIterator(ElementConstIterator* a, Element* _Ptr, _Container_base_aux* _Pvector)
     {
         *(int*)a = 0;
         if (_Pvector == null || (uint)(*(int*)((nint)_Pvector + 12)) > (uint)_Ptr || !((uint)_Ptr <= (uint)(*(int*)((nint)_Pvector + 16))))
@@ -953,7 +954,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsIteratorEqual(xw* a, xw* _Right)
+    internal static unsafe bool IsIteratorEqual(ElementConstIterator* a, ElementConstIterator* _Right)
     {
         uint b = (uint)(*(int*)a);
         int c;
@@ -989,46 +990,46 @@ internal partial class Module1
     /// Copies front to back, so the destination may overlap only if it starts before the source.
     /// Returns _Dest plus the count of elements * 28.
     /// </summary>
-    internal static unsafe ay* CopyRangeForward(ay* _First, ay* _Last, ay* _Dest)
+    internal static unsafe Element* CopyRangeForward(Element* _First, Element* _Last, Element* _Dest)
     {
-        ay* a;
-        ay* b;
-        ay* c = (ay*)(((nint)_Last - (nint)_First) / 28 * 28 + (nint)_Dest);
+        Element* a;
+        Element* b;
+        Element* c = (Element*)(((nint)_Last - (nint)_First) / 28 * 28 + (nint)_Dest);
         a = _First;
         if (_First != _Last)
         {
-            b = (ay*)((nint)_Dest - (nint)_First);
+            b = (Element*)((nint)_Dest - (nint)_First);
             do
             {
-                feq((ay*)((nint)b + (nint)a), a);
-                a = (ay*)((nint)a + 28);
+                AssignElement((Element*)((nint)b + (nint)a), a);
+                a = (Element*)((nint)a + 28);
             } while (a != _Last);
         }
         return c;
     }
 
-    internal static unsafe void DestroyElements(ay* _First, ay* _Last, SwapHelperPsi* _Al)
+    internal static unsafe void DestroyElements(Element* _First, Element* _Last, ElementAllocator* _Al)
     {
-        ay* a = _First;
+        Element* a = _First;
         if (_First != _Last)
         {
             do
             {
-                fcu(a);
-                a = (ay*)((nint)a + 28);
+                DestructElement(a);
+                a = (Element*)((nint)a + 28);
             } while (a != _Last);
         }
     }
 
-    internal static unsafe void FillRange(ay* _First, ay* _Last, ay* _Val)
+    internal static unsafe void FillRange(Element* _First, Element* _Last, Element* _Val)
     {
-        ay* a = _First;
+        Element* a = _First;
         if (_First != _Last)
         {
             do
             {
-                feq(a, _Val);
-                a = (ay*)((nint)a + 28);
+                AssignElement(a, _Val);
+                a = (Element*)((nint)a + 28);
             } while (a != _Last);
         }
     }
@@ -1037,121 +1038,122 @@ internal partial class Module1
     /// Copies back to front, so the destination may overlap only if it ends after the source. The
     /// return value is the first element written.
     /// </summary>
-    internal static unsafe ay* CopyRangeBackward(ay* _First, ay* _Last, ay* _Dest)
+    internal static unsafe Element* CopyRangeBackward(Element* _First, Element* _Last, Element* _Dest)
     {
-        ay* a;
-        ay* b;
-        ay* c = (ay*)((nint)_Dest - ((nint)_Last - (nint)_First) / 28 * 28);
+        Element* a;
+        Element* b;
+        Element* c = (Element*)((nint)_Dest - ((nint)_Last - (nint)_First) / 28 * 28);
         a = _Last;
         if (_First != _Last)
         {
-            b = (ay*)((nint)_Dest - (nint)_Last);
+            b = (Element*)((nint)_Dest - (nint)_Last);
             do
             {
-                a = (ay*)((nint)a - 28);
-                feq((ay*)((nint)b + (nint)a), a);
+                a = (Element*)((nint)a - 28);
+                AssignElement((Element*)((nint)b + (nint)a), a);
             } while (a != _First);
         }
         return c;
     }
 
-    internal static unsafe PointerWrapper* GetSelfTag(PointerWrapper* a, SwapHelperPsi* b)
+    internal static unsafe PointerWrapper* GetSelfTag(PointerWrapper* a, ElementAllocator* b)
     {
         return a;
     }
 
-    internal static unsafe ay* DereferenceIterator(ay** _It)
+    internal static unsafe Element* DereferenceIterator(Element** _It)
     {
         return *_It;
     }
 
-    internal static unsafe random_access_iterator_tag* GetRandomAccessTagSelf(random_access_iterator_tag* a, ay** b, ay** c)
+    internal static unsafe random_access_iterator_tag* GetRandomAccessTagSelf(random_access_iterator_tag* a, Element** b, Element** c)
     {
         return a;
     }
 
-    internal static unsafe _Nonscalar_ptr_iterator_tag CreateNonscalarTag(ay** a, ay** b)
+    internal static unsafe _Nonscalar_ptr_iterator_tag CreateNonscalarTag(Element** a, Element** b)
     {
         _Nonscalar_ptr_iterator_tag c;
         return c;
     }
 
-    internal static unsafe ay* CopyRangeWithTag(ay* _First, ay* _Last, ay* _Dest, random_access_iterator_tag __unnamed003, _Nonscalar_ptr_iterator_tag __unnamed004, _Range_checked_iterator_tag __unnamed005)
+    internal static unsafe Element* CopyRangeWithTag(Element* _First, Element* _Last, Element* _Dest, random_access_iterator_tag __unnamed003, _Nonscalar_ptr_iterator_tag __unnamed004, _Range_checked_iterator_tag __unnamed005)
     {
-        ay* a;
-        ay* b;
-        ay* c = (ay*)(((nint)_Last - (nint)_First) / 28 * 28 + (nint)_Dest);
+        Element* a;
+        Element* b;
+        Element* c = (Element*)(((nint)_Last - (nint)_First) / 28 * 28 + (nint)_Dest);
         a = _First;
         if (_First != _Last)
         {
-            b = (ay*)((nint)_Dest - (nint)_First);
+            b = (Element*)((nint)_Dest - (nint)_First);
             do
             {
-                feq((ay*)((nint)b + (nint)a), a);
-                a = (ay*)((nint)a + 28);
+                AssignElement((Element*)((nint)b + (nint)a), a);
+                a = (Element*)((nint)a + 28);
             } while (a != _Last);
         }
         return c;
     }
 
-    internal static unsafe void DestroyRangeWithTag(ay* _First, ay* _Last, SwapHelperPsi* _Al, _Nonscalar_ptr_iterator_tag __unnamed003)
+    internal static unsafe void DestroyRangeWithTag(Element* _First, Element* _Last, ElementAllocator* _Al, _Nonscalar_ptr_iterator_tag __unnamed003)
     {
         if (_First != _Last)
         {
             do
             {
-                fcu(_First);
-                _First = (ay*)((nint)_First + 28);
+                DestructElement(_First);
+                _First = (Element*)((nint)_First + 28);
             } while (_First != _Last);
         }
     }
 
-    internal static unsafe void FillRangeWithTag(ay* _First, ay* _Last, ay* _Val)
+    internal static unsafe void FillRangeWithTag(Element* _First, Element* _Last, Element* _Val)
     {
         if (_First != _Last)
         {
             do
             {
-                feq(_First, _Val);
-                _First = (ay*)((nint)_First + 28);
+                AssignElement(_First, _Val);
+                _First = (Element*)((nint)_First + 28);
             } while (_First != _Last);
         }
     }
 
-    internal static unsafe _Swap_move_tag CreateSwapMoveTag(ay** a)
+    internal static unsafe _Swap_move_tag CreateSwapMoveTag(Element** a)
     {
         _Swap_move_tag b;
         return b;
     }
 
     /// <summary>
-    /// Back to front like CopyRangeBackward, but each element goes through fer rather than feq.
+    /// Back to front like CopyRangeBackward, but each element goes through ExchangeElements rather
+    /// than AssignElement.
     /// </summary>
-    internal static unsafe ay* MoveRangeBackward(ay* _First, ay* _Last, ay* _Dest, random_access_iterator_tag __unnamed003, _Swap_move_tag _Move_cat, _Range_checked_iterator_tag __unnamed005)
+    internal static unsafe Element* MoveRangeBackward(Element* _First, Element* _Last, Element* _Dest, random_access_iterator_tag __unnamed003, _Swap_move_tag _Move_cat, _Range_checked_iterator_tag __unnamed005)
     {
-        ay* a;
-        ay* b;
-        ay* c = (ay*)((nint)_Dest - ((nint)_Last - (nint)_First) / 28 * 28);
+        Element* a;
+        Element* b;
+        Element* c = (Element*)((nint)_Dest - ((nint)_Last - (nint)_First) / 28 * 28);
         a = _Last;
         if (_First != _Last)
         {
-            b = (ay*)((nint)_Dest - (nint)_Last);
+            b = (Element*)((nint)_Dest - (nint)_Last);
             do
             {
-                a = (ay*)((nint)a - 28);
-                fer((ay*)((nint)b + (nint)a), a);
+                a = (Element*)((nint)a - 28);
+                ExchangeElements((Element*)((nint)b + (nint)a), a);
             } while (a != _First);
         }
         return c;
     }
 
     /// <summary>
-    /// A null _Ptr skips construction. If fct throws, the finally block calls the two-pointer
-    /// delete on the same address.
+    /// A null _Ptr skips construction. If CopyConstructElement throws, the finally block calls the
+    /// two-pointer delete on the same address.
     /// </summary>
-    internal static unsafe void ConstructAt(SwapHelperPsi* a, ay* _Ptr, ay* _Val)
+    internal static unsafe void ConstructAt(ElementAllocator* a, Element* _Ptr, Element* _Val)
     {
-        ay* b;
+        Element* b;
         void* c = _Ptr;
         b = _Ptr;
         bool d = false;
@@ -1159,7 +1161,7 @@ internal partial class Module1
         {
             if (_Ptr != null)
             {
-                fct(_Ptr, _Val);
+                CopyConstructElement(_Ptr, _Val);
             }
             d = true;
         }
@@ -1172,12 +1174,12 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void DestroyAt(SwapHelperPsi* a, ay* _Ptr)
+    internal static unsafe void DestroyAt(ElementAllocator* a, Element* _Ptr)
     {
-        fcu(_Ptr);
+        DestructElement(_Ptr);
     }
 
-    internal static unsafe ay* DereferenceIteratorChecked(ay** _It, _Unchanged_checked_iterator_base_type_tag __unnamed001)
+    internal static unsafe Element* DereferenceIteratorChecked(Element** _It, _Unchanged_checked_iterator_base_type_tag __unnamed001)
     {
         return *_It;
     }
@@ -1185,15 +1187,15 @@ internal partial class Module1
     /// <summary>
     /// Returns the destination position just past the last element written.
     /// </summary>
-    internal static unsafe ay* CopyRangeForwardWithTag(ay* _First, ay* _Last, ay* _Dest, forward_iterator_tag __unnamed003, _Nonscalar_ptr_iterator_tag __unnamed004, _Range_checked_iterator_tag __unnamed005)
+    internal static unsafe Element* CopyRangeForwardWithTag(Element* _First, Element* _Last, Element* _Dest, forward_iterator_tag __unnamed003, _Nonscalar_ptr_iterator_tag __unnamed004, _Range_checked_iterator_tag __unnamed005)
     {
         if (_First != _Last)
         {
             do
             {
-                feq(_Dest, _First);
-                _Dest = (ay*)((nint)_Dest + 28);
-                _First = (ay*)((nint)_First + 28);
+                AssignElement(_Dest, _First);
+                _Dest = (Element*)((nint)_Dest + 28);
+                _First = (Element*)((nint)_First + 28);
             } while (_First != _Last);
         }
         return _Dest;
@@ -1202,23 +1204,23 @@ internal partial class Module1
     /// <summary>
     /// Returns the first destination element written.
     /// </summary>
-    internal static unsafe ay* MoveRangeBackwardWithTag(ay* _First, ay* _Last, ay* _Dest, forward_iterator_tag __unnamed003, _Swap_move_tag __unnamed004, _Range_checked_iterator_tag __unnamed005)
+    internal static unsafe Element* MoveRangeBackwardWithTag(Element* _First, Element* _Last, Element* _Dest, forward_iterator_tag __unnamed003, _Swap_move_tag __unnamed004, _Range_checked_iterator_tag __unnamed005)
     {
         if (_First != _Last)
         {
             do
             {
-                _Last = (ay*)((nint)_Last - 28);
-                _Dest = (ay*)((nint)_Dest - 28);
-                fer(_Dest, _Last);
+                _Last = (Element*)((nint)_Last - 28);
+                _Dest = (Element*)((nint)_Dest - 28);
+                ExchangeElements(_Dest, _Last);
             } while (_Last != _First);
         }
         return _Dest;
     }
 
-    internal static unsafe void ConstructInPlace(ay* _Ptr, ay* _Val)
+    internal static unsafe void ConstructInPlace(Element* _Ptr, Element* _Val)
     {
-        ay* a;
+        Element* a;
         void* b = _Ptr;
         a = _Ptr;
         bool c = false;
@@ -1226,7 +1228,7 @@ internal partial class Module1
         {
             if (_Ptr != null)
             {
-                fct(_Ptr, _Val);
+                CopyConstructElement(_Ptr, _Val);
             }
             c = true;
         }
@@ -1239,18 +1241,18 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void DestroyInPlace(ay* _Ptr)
+    internal static unsafe void DestroyInPlace(Element* _Ptr)
     {
-        fcu(_Ptr);
+        DestructElement(_Ptr);
     }
 
     /// <summary>
     /// Always destroys the element, but frees the memory only when bit 0 of b is set; the pointer
     /// is returned in both cases.
     /// </summary>
-    internal static unsafe void* ReleaseAndReturn(ay* a, uint b)
+    internal static unsafe void* ReleaseAndReturn(Element* a, uint b)
     {
-        fcu(a);
+        DestructElement(a);
         if ((b & 1u) != 0u)
         {
             delete((void*)a);
@@ -1259,14 +1261,14 @@ internal partial class Module1
         return (void*)a;
     }
 
-    internal static unsafe void SwapElements(ay* _Left, ay* _Right)
+    internal static unsafe void SwapElements(Element* _Left, Element* _Right)
     {
-        fer(_Left, _Right);
+        ExchangeElements(_Left, _Right);
     }
 
-    internal static unsafe void SwapElementsChecked(ay* _Left, ay* _Right)
+    internal static unsafe void SwapElementsChecked(Element* _Left, Element* _Right)
     {
-        fer(_Left, _Right);
+        ExchangeElements(_Left, _Right);
     }
 
     /// <summary>
@@ -1296,6 +1298,6 @@ internal partial class Module1
 
     internal static unsafe void DestroyObject(ady* a)
     {
-        fcu((ay*)a);
+        DestructElement((Element*)a);
     }
 }

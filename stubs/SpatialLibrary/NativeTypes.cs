@@ -30,13 +30,13 @@ namespace std
     internal struct RefCounterB { }
     internal struct SizeRange { }
     internal struct StreamBuffer { public struct sentry { } }
-    internal struct SwapHelperAlpha { }
-    internal struct SwapHelperChi { }
-    internal struct SwapHelperEta { }
-    internal struct SwapHelperKappa { }
-    internal struct SwapHelperLambda { }
-    internal struct SwapHelperMu { }
-    internal struct SwapHelperPsi { }
+    internal struct ListAllocator { }
+    internal struct PQEntryAllocator { }
+    internal struct OtherAllocator { }
+    internal struct EntryAllocator { }
+    internal struct NodePointerAllocator { }
+    internal struct NodeRecordAllocator { }
+    internal struct ElementAllocator { }
     internal struct VectorCore { }
     internal struct VectorIterator { }
 }
@@ -93,13 +93,13 @@ namespace SpatialIndex.StorageManager
     internal struct MemoryStorageManager { public struct Entry { } }
 }
 
-internal struct ay { }
+internal struct Element { }
 internal struct ady { }
-internal struct xw { }
-internal struct yk { }
-internal struct zl { }
-internal struct zm { }
-internal struct zn { }
+internal struct ElementConstIterator { }
+internal struct ElementVector { }
+internal struct ElementAuxHolder { }
+internal struct ElementIterator { }
+internal struct ElementAuxHolderB { }
 internal struct zo { }
 internal struct zp { }
 internal struct BufferLayout { }
