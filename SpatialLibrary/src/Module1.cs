@@ -13,7 +13,7 @@ internal partial class Module1
     /// <summary>
     /// Writes the one value *_Val into _Count consecutive slots; a count of 0 writes nothing.
     /// </summary>
-    internal static unsafe void CopyPointers(PQEntry** _First, uint _Count, PQEntry** _Val, _Range_checked_iterator_tag __unnamed003)
+    internal static unsafe void CopyPointers(PQEntry** _First, uint _Count, PQEntry** _Val, _Range_checked_iterator_tag checkedTag)
     {
         if (0u < _Count)
         {
@@ -29,18 +29,17 @@ internal partial class Module1
     /// memmove_s allows source and destination to overlap. The returned pointer is one past the
     /// last slot written. Example: 3 pointers move 12 bytes and return _Dest + 12.
     /// </summary>
-    internal static unsafe PQEntry** CopyPointerRange(PQEntry** _First, PQEntry** _Last, PQEntry** _Dest, PQEntryAllocator* __unnamed003, _Scalar_ptr_iterator_tag __unnamed004, _Range_checked_iterator_tag __unnamed005)
+    internal static unsafe PQEntry** CopyPointerRange(PQEntry** _First, PQEntry** _Last, PQEntry** _Dest, PQEntryAllocator* allocator, _Scalar_ptr_iterator_tag pointerTag, _Range_checked_iterator_tag checkedTag)
     {
-        int a;
-        uint b = (uint)(((int)((nint)_Last) - (int)((nint)_First)) >> 2);
-        a = (int)(b * 4u);
-        nint c = a + (nint)_Dest;
-        if (b > 0u)
+        uint count = (uint)(((int)((nint)_Last) - (int)((nint)_First)) >> 2);
+        int bytes = (int)(count * 4u);
+        nint end = bytes + (nint)_Dest;
+        if (count > 0u)
         {
-            memmove_s((void*)_Dest, (uint)a, (void*)_First, (uint)a);
+            memmove_s(_Dest, (uint)bytes, _First, (uint)bytes);
         }
 
-        return (PQEntry**)c;
+        return (PQEntry**)end;
     }
 
     internal static double AbsoluteValue(double _X)
@@ -52,50 +51,50 @@ internal partial class Module1
     /// If the copy constructor throws, the finally block frees the 40 raw bytes; a failed
     /// allocation returns null without constructing.
     /// </summary>
-    internal static unsafe LineSegment* CloneLineSegment(LineSegment* a)
+    internal static unsafe LineSegment* CloneLineSegment(LineSegment* segment)
     {
-        LineSegment* b = (LineSegment*)@new(40u);
-        bool d = false;
-        LineSegment* c;
+        LineSegment* memory = (LineSegment*)@new(40u);
+        bool constructed = false;
+        LineSegment* clone;
         try
         {
-            if (b != null)
+            if (memory != null)
             {
-                c = CopyConstructLineSegment(b, a, 1);
+                clone = CopyConstructLineSegment(memory, segment, 1);
             }
             else
             {
-                c = null;
+                clone = null;
             }
-            d = true;
+            constructed = true;
         }
         finally
         {
-            if (!d)
+            if (!constructed)
             {
-                delete((void*)b);
+                delete(memory);
             }
         }
-        return c;
+        return clone;
     }
 
-    internal static unsafe uint GetLineSegmentSize(LineSegment* a)
+    internal static unsafe uint GetLineSegmentSize(LineSegment* segment)
     {
-        return (uint)((*(int*)((nint)a - 16)) * 16 + 4);
+        return (uint)((*(int*)((nint)segment - 16)) * 16 + 4);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool ContainsShapeForLineSegment(LineSegment* a, IShape* @in)
+    internal static unsafe bool ContainsShapeForLineSegment(LineSegment* segment, IShape* @in)
     {
         return false;
     }
 
-    internal static unsafe uint GetLineSegmentDimension(LineSegment* a)
+    internal static unsafe uint GetLineSegmentDimension(LineSegment* segment)
     {
-        return (uint)(*(int*)((nint)a - 24));
+        return (uint)(*(int*)((nint)segment - 24));
     }
 
-    internal static unsafe double GetLineSegmentMeasure(LineSegment* a)
+    internal static unsafe double GetLineSegmentMeasure(LineSegment* segment)
     {
         return 0d;
     }
@@ -104,111 +103,111 @@ internal partial class Module1
     /// Runs only when the dimension changes. Both buffers are freed and replaced, so old values are
     /// not kept.
     /// </summary>
-    internal static unsafe void ResizeLineSegment(LineSegment* a, uint dimension)
+    internal static unsafe void ResizeLineSegment(LineSegment* segment, uint dimension)
     {
-        if (*(int*)((nint)a + 8) != (int)dimension)
+        if (*(int*)((nint)segment + 8) != (int)dimension)
         {
             // The fields are zeroed after freeing and before allocating, so an allocation failure
             // leaves null pointers rather than freed ones.
-            DeleteArray((void*)(*(int*)((nint)a + 12)));
-            DeleteArray((void*)(*(int*)((nint)a + 16)));
-            *(int*)((nint)a + 12) = 0;
-            *(int*)((nint)a + 16) = 0;
-            *(int*)((nint)a + 8) = (int)dimension;
-            uint b, c, d;
+            DeleteArray((void*)(*(int*)((nint)segment + 12)));
+            DeleteArray((void*)(*(int*)((nint)segment + 16)));
+            *(int*)((nint)segment + 12) = 0;
+            *(int*)((nint)segment + 16) = 0;
+            *(int*)((nint)segment + 8) = (int)dimension;
+            uint highBytes, storedDimension, lowBytes;
             // Doubling three times overflows 32 bits above 536870911, so larger sizes request
             // uint.MaxValue bytes, which the allocator cannot satisfy, instead of a wrapped small
             // size. Example: 3 gives 24 bytes, while 536870912 << 3 would wrap to 0.
             if (dimension <= 536870911u)
             {
-                d = dimension << 3;
+                lowBytes = dimension << 3;
             }
             else
             {
-                d = uint.MaxValue;
+                lowBytes = uint.MaxValue;
             }
 
-            *(int*)((nint)a + 12) = (int)NewArray(d);
-            c = (uint)(*(int*)((nint)a + 8));
-            if (c <= 536870911u)
+            *(int*)((nint)segment + 12) = (int)NewArray(lowBytes);
+            storedDimension = (uint)(*(int*)((nint)segment + 8));
+            if (storedDimension <= 536870911u)
             {
-                b = c << 3;
+                highBytes = storedDimension << 3;
             }
             else
             {
-                b = uint.MaxValue;
+                highBytes = uint.MaxValue;
             }
 
-            *(int*)((nint)a + 16) = (int)NewArray(b);
+            *(int*)((nint)segment + 16) = (int)NewArray(highBytes);
         }
     }
 
-    internal static unsafe Point* ClonePoint(Point* a)
+    internal static unsafe Point* ClonePoint(Point* point)
     {
-        Point* b = (Point*)@new(36u);
-        bool d = false;
-        Point* c;
+        Point* memory = (Point*)@new(36u);
+        bool constructed = false;
+        Point* clone;
         try
         {
-            if (b != null)
+            if (memory != null)
             {
-                c = CopyConstructPoint(b, a, 1);
+                clone = CopyConstructPoint(memory, point, 1);
             }
             else
             {
-                c = null;
+                clone = null;
             }
-            d = true;
+            constructed = true;
         }
         finally
         {
-            if (!d)
+            if (!constructed)
             {
-                delete((void*)b);
+                delete(memory);
             }
         }
-        return c;
+        return clone;
     }
 
-    internal static unsafe uint GetPointSize(Point* a)
+    internal static unsafe uint GetPointSize(Point* point)
     {
-        return (uint)((*(int*)((nint)a - 12)) * 8 + 4);
+        return (uint)((*(int*)((nint)point - 12)) * 8 + 4);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool ContainsShapeForPoint(Point* a, IShape* @in)
+    internal static unsafe bool ContainsShapeForPoint(Point* point, IShape* @in)
     {
         return false;
     }
 
-    internal static unsafe uint GetPointDimension(Point* a)
+    internal static unsafe uint GetPointDimension(Point* point)
     {
-        return (uint)(*(int*)((nint)a - 20));
+        return (uint)(*(int*)((nint)point - 20));
     }
 
-    internal static unsafe double GetPointMeasure(Point* a)
+    internal static unsafe double GetPointMeasure(Point* point)
     {
         return 0d;
     }
 
-    internal static unsafe void ResizePoint(Point* a, uint dimension)
+    internal static unsafe void ResizePoint(Point* point, uint dimension)
     {
-        if (*(int*)((nint)a + 8) != (int)dimension)
+        if (*(int*)((nint)point + 8) != (int)dimension)
         {
-            DeleteArray((void*)(*(int*)((nint)a + 12)));
-            *(int*)((nint)a + 12) = 0;
-            *(int*)((nint)a + 8) = (int)dimension;
-            uint b;
+            DeleteArray((void*)(*(int*)((nint)point + 12)));
+            *(int*)((nint)point + 12) = 0;
+            *(int*)((nint)point + 8) = (int)dimension;
+            uint bytes;
             if (dimension <= 536870911u)
             {
-                b = dimension << 3;
+                bytes = dimension << 3;
             }
             else
             {
-                b = uint.MaxValue;
+                bytes = uint.MaxValue;
             }
 
-            *(int*)((nint)a + 12) = (int)NewArray(b);
+            *(int*)((nint)point + 12) = (int)NewArray(bytes);
         }
     }
 
@@ -221,7 +220,7 @@ internal partial class Module1
         AdvanceRand48State(xseed);
         // Takes the top 31 state bits, word 2 shifted left 15 plus word 1 shifted right 1, so the
         // result is always in 0..2^31-1.
-        return (*(ushort*)((nint)xseed + 2) >>> 1) + (int)*(ushort*)((nint)xseed + 4) * 32768;
+        return (*(ushort*)((nint)xseed + 2) >>> 1) + *(ushort*)((nint)xseed + 4) * 32768;
     }
 
     internal static unsafe int jrand48(ushort* xseed)
@@ -236,78 +235,77 @@ internal partial class Module1
     {
         AdvanceRand48State(xseed);
         // Sums word 2 * 2^-16, word 1 * 2^-32 and word 0 * 2^-48, giving a value in [0, 1).
-        double a = ldexp(*(ushort*)((nint)xseed + 2), -32) + ldexp(*xseed, -48);
-        return ldexp(*(ushort*)((nint)xseed + 4), -16) + a;
+        return ldexp(*(ushort*)((nint)xseed + 4), -16) + (ldexp(*(ushort*)((nint)xseed + 2), -32) + ldexp(*xseed, -48));
     }
 
-    internal static unsafe Region* CloneRegion(Region* a)
+    internal static unsafe Region* CloneRegion(Region* region)
     {
-        Region* b = (Region*)@new(40u);
-        bool d = false;
-        Region* c;
+        Region* memory = (Region*)@new(40u);
+        bool constructed = false;
+        Region* clone;
         try
         {
-            if (b != null)
+            if (memory != null)
             {
-                c = CopyConstructRegion(b, a, 1);
+                clone = CopyConstructRegion(memory, region, 1);
             }
             else
             {
-                c = null;
+                clone = null;
             }
-            d = true;
+            constructed = true;
         }
         finally
         {
-            if (!d)
+            if (!constructed)
             {
-                delete((void*)b);
+                delete(memory);
             }
         }
-        return c;
+        return clone;
     }
 
-    internal static unsafe uint GetRegionSize(Region* a)
+    internal static unsafe uint GetRegionSize(Region* region)
     {
-        return (uint)((*(int*)((nint)a - 16)) * 16 + 4);
+        return (uint)((*(int*)((nint)region - 16)) * 16 + 4);
     }
 
-    internal static unsafe uint GetRegionDimension(Region* a)
+    internal static unsafe uint GetRegionDimension(Region* region)
     {
-        return (uint)(*(int*)((nint)a - 24));
+        return (uint)(*(int*)((nint)region - 24));
     }
 
-    internal static unsafe void ResizeRegion(Region* a, uint dimension)
+    internal static unsafe void ResizeRegion(Region* region, uint dimension)
     {
-        if (*(int*)((nint)a + 8) != (int)dimension)
+        if (*(int*)((nint)region + 8) != (int)dimension)
         {
-            DeleteArray((void*)(*(int*)((nint)a + 12)));
-            DeleteArray((void*)(*(int*)((nint)a + 16)));
-            *(int*)((nint)a + 12) = 0;
-            *(int*)((nint)a + 16) = 0;
-            *(int*)((nint)a + 8) = (int)dimension;
-            uint b, c, d;
+            DeleteArray((void*)(*(int*)((nint)region + 12)));
+            DeleteArray((void*)(*(int*)((nint)region + 16)));
+            *(int*)((nint)region + 12) = 0;
+            *(int*)((nint)region + 16) = 0;
+            *(int*)((nint)region + 8) = (int)dimension;
+            uint highBytes, storedDimension, lowBytes;
             if (dimension <= 536870911u)
             {
-                d = dimension << 3;
+                lowBytes = dimension << 3;
             }
             else
             {
-                d = uint.MaxValue;
+                lowBytes = uint.MaxValue;
             }
 
-            *(int*)((nint)a + 12) = (int)NewArray(d);
-            c = (uint)(*(int*)((nint)a + 8));
-            if (c <= 536870911u)
+            *(int*)((nint)region + 12) = (int)NewArray(lowBytes);
+            storedDimension = (uint)(*(int*)((nint)region + 8));
+            if (storedDimension <= 536870911u)
             {
-                b = c << 3;
+                highBytes = storedDimension << 3;
             }
             else
             {
-                b = uint.MaxValue;
+                highBytes = uint.MaxValue;
             }
 
-            *(int*)((nint)a + 16) = (int)NewArray(b);
+            *(int*)((nint)region + 16) = (int)NewArray(highBytes);
         }
     }
 
@@ -354,10 +352,10 @@ internal partial class Module1
                 *(int*)((nint)context + 100) = 3;
                 return 3;
             }
-            int a = *(int*)((nint)context + 100);
-            if (a != 0)
+            int error = *(int*)((nint)context + 100);
+            if (error != 0)
             {
-                return a;
+                return error;
             }
             do
             {
@@ -368,7 +366,7 @@ internal partial class Module1
                 }
                 *(byte*)((nint)context + *(int*)((nint)context + 28) + 32) = *message_array;
                 *(int*)((nint)context + 28) = *(int*)((nint)context + 28) + 1;
-                int b = *(int*)((nint)context + 28);
+                int index = *(int*)((nint)context + 28);
                 *(int*)((nint)context + 20) = *(int*)((nint)context + 20) + 8;
                 if (*(int*)((nint)context + 20) == 0)
                 {
@@ -383,7 +381,7 @@ internal partial class Module1
                 }
                 // The block buffer at +32 holds 64 bytes; a full block is hashed as soon as the
                 // 64th byte arrives.
-                if (b == 64)
+                if (index == 64)
                 {
                     SHA1ProcessMessageBlock(context);
                 }
@@ -397,24 +395,24 @@ internal partial class Module1
 
     internal static unsafe void SHA1PadMessage(SHA1Context* context)
     {
-        int a;
-        uint b, c;
-        int d = *(int*)((nint)context + 28);
+        int position;
+        uint lengthLow, lengthHigh;
+        int index = *(int*)((nint)context + 28);
         // The last 8 bytes of a block (56..63) hold the length, so an index above 55 leaves no
         // room for it: this block is closed with 0x80 and zeros and hashed, and the length goes
         // into a further block of zeros.
-        if (d > 55)
+        if (index > 55)
         {
-            *(sbyte*)((nint)context + d + 32) = unchecked((sbyte)128);
+            *(sbyte*)((nint)context + index + 32) = unchecked((sbyte)128);
             *(int*)((nint)context + 28) = *(int*)((nint)context + 28) + 1;
-            a = *(int*)((nint)context + 28);
-            if (a < 64)
+            position = *(int*)((nint)context + 28);
+            if (position < 64)
             {
                 do
                 {
-                    *(sbyte*)((nint)context + a + 32) = 0;
+                    *(sbyte*)((nint)context + position + 32) = 0;
                     *(int*)((nint)context + 28) = *(int*)((nint)context + 28) + 1;
-                    a = *(int*)((nint)context + 28);
+                    position = *(int*)((nint)context + 28);
                 } while (*(int*)((nint)context + 28) < 64);
             }
             SHA1ProcessMessageBlock(context);
@@ -429,31 +427,31 @@ internal partial class Module1
         }
         else
         {
-            *(sbyte*)((nint)context + d + 32) = unchecked((sbyte)128);
+            *(sbyte*)((nint)context + index + 32) = unchecked((sbyte)128);
             *(int*)((nint)context + 28) = *(int*)((nint)context + 28) + 1;
-            a = *(int*)((nint)context + 28);
-            if (a < 56)
+            position = *(int*)((nint)context + 28);
+            if (position < 56)
             {
                 do
                 {
-                    *(sbyte*)((nint)context + a + 32) = 0;
+                    *(sbyte*)((nint)context + position + 32) = 0;
                     *(int*)((nint)context + 28) = *(int*)((nint)context + 28) + 1;
-                    a = *(int*)((nint)context + 28);
+                    position = *(int*)((nint)context + 28);
                 } while (*(int*)((nint)context + 28) < 56);
             }
         }
         // The 64-bit bit count is stored big-endian at block bytes 56..63 (context +88..+95), high
         // word first.
-        c = (uint)(*(int*)((nint)context + 24));
-        *(sbyte*)((nint)context + 88) = (sbyte)(((int)c) >>> 24);
-        *(sbyte*)((nint)context + 89) = (sbyte)(((int)c) >>> 16);
-        *(sbyte*)((nint)context + 90) = (sbyte)(((int)c) >>> 8);
-        *(sbyte*)((nint)context + 91) = (sbyte)c;
-        b = (uint)(*(int*)((nint)context + 20));
-        *(sbyte*)((nint)context + 92) = (sbyte)(((int)b) >>> 24);
-        *(sbyte*)((nint)context + 93) = (sbyte)(((int)b) >>> 16);
-        *(sbyte*)((nint)context + 94) = (sbyte)(((int)b) >>> 8);
-        *(sbyte*)((nint)context + 95) = (sbyte)b;
+        lengthHigh = (uint)(*(int*)((nint)context + 24));
+        *(sbyte*)((nint)context + 88) = (sbyte)(lengthHigh >> 24);
+        *(sbyte*)((nint)context + 89) = (sbyte)(lengthHigh >> 16);
+        *(sbyte*)((nint)context + 90) = (sbyte)(lengthHigh >> 8);
+        *(sbyte*)((nint)context + 91) = (sbyte)lengthHigh;
+        lengthLow = (uint)(*(int*)((nint)context + 20));
+        *(sbyte*)((nint)context + 92) = (sbyte)(lengthLow >> 24);
+        *(sbyte*)((nint)context + 93) = (sbyte)(lengthLow >> 16);
+        *(sbyte*)((nint)context + 94) = (sbyte)(lengthLow >> 8);
+        *(sbyte*)((nint)context + 95) = (sbyte)lengthLow;
         SHA1ProcessMessageBlock(context);
     }
 
@@ -467,103 +465,103 @@ internal partial class Module1
         return 3u;
     }
 
-    internal static unsafe CAtlException* SetExceptionHResult(CAtlException* a, int hr)
+    internal static unsafe CAtlException* SetExceptionHResult(CAtlException* exception, int hr)
     {
-        *(int*)a = hr;
-        return a;
+        *(int*)exception = hr;
+        return exception;
     }
 
     /// <summary>
     /// Always reports 0.
     /// </summary>
-    internal static unsafe int ReleaseCriticalSection(CComCriticalSection* a)
+    internal static unsafe int ReleaseCriticalSection(CComCriticalSection* section)
     {
-        DeleteCriticalSection((_RTL_CRITICAL_SECTION*)a);
+        DeleteCriticalSection((_RTL_CRITICAL_SECTION*)section);
         return 0;
     }
 
     [SpecialName]
-    internal static unsafe CComBSTR* AssignBstr(CComBSTR* a, CComBSTR* src)
+    internal static unsafe CComBSTR* AssignBstr(CComBSTR* bstr, CComBSTR* src)
     {
-        char* b;
-        uint c = (uint)(*(int*)src);
+        char* copy;
+        uint source = (uint)(*(int*)src);
         // A null source yields a null copy with no error. Otherwise the copy uses the byte length,
         // so embedded nulls and odd byte counts survive.
-        if ((sbyte)(c == 0u ? 1 : 0) != 0)
+        if (source == 0u)
         {
-            b = null;
+            copy = null;
         }
         else
         {
-            if (c != 0u)
+            if (source != 0u)
             {
-                b = SysAllocStringByteLen((sbyte*)(*(int*)src), SysStringByteLen((char*)c));
+                copy = SysAllocStringByteLen((sbyte*)(*(int*)src), SysStringByteLen((char*)source));
             }
             else
             {
-                b = SysAllocStringByteLen(null, 0u);
+                copy = SysAllocStringByteLen(null, 0u);
             }
 
         }
-        *(int*)a = (int)b;
+        *(int*)bstr = (int)copy;
         // Raises through AtlThrow only when a non-null source gave a null copy, meaning the
         // allocation failed.
-        if ((sbyte)(*(int*)src == 0 ? 1 : 0) == 0 && (sbyte)(b == null ? 1 : 0) != 0)
+        if (*(int*)src != 0 && copy == null)
         {
             AtlThrow(-2147024882);
         }
-        return a;
+        return bstr;
     }
 
-    internal static unsafe char* AllocateBstrCopy(CComBSTR* a)
+    internal static unsafe char* AllocateBstrCopy(CComBSTR* bstr)
     {
-        uint b = (uint)(*(int*)a);
-        if ((sbyte)(b == 0u ? 1 : 0) != 0)
+        uint source = (uint)(*(int*)bstr);
+        if (source == 0u)
         {
             return null;
         }
-        if (b != 0u)
+        if (source != 0u)
         {
-            return SysAllocStringByteLen((sbyte*)(*(int*)a), SysStringByteLen((char*)b));
+            return SysAllocStringByteLen((sbyte*)(*(int*)bstr), SysStringByteLen((char*)source));
         }
         return SysAllocStringByteLen(null, 0u);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsBstrEmpty(CComBSTR* a)
+    internal static unsafe bool IsBstrEmpty(CComBSTR* bstr)
     {
-        return (sbyte)(*(int*)a == 0 ? 1 : 0) != 0;
+        return *(int*)bstr == 0;
     }
 
     [SpecialName]
-    internal static unsafe CComVariant* AssignVariant(CComVariant* a, CComVariant* varSrc)
+    internal static unsafe CComVariant* AssignVariant(CComVariant* variant, CComVariant* varSrc)
     {
-        *(short*)a = 0;
-        int b = VariantCopy((tagVARIANT*)a, (tagVARIANT*)varSrc);
+        *(short*)variant = 0;
+        int result = VariantCopy((tagVARIANT*)variant, (tagVARIANT*)varSrc);
         // On failure the variant is left with type 10 and the failure code in its value field
         // before AtlThrow raises it.
-        if (b < 0)
+        if (result < 0)
         {
-            *(short*)a = 10;
-            *(int*)((nint)a + 8) = b;
-            AtlThrow(b);
+            *(short*)variant = 10;
+            *(int*)((nint)variant + 8) = result;
+            AtlThrow(result);
         }
-        return a;
+        return variant;
     }
 
-    internal static unsafe int CopyVariant(CComVariant* a, tagVARIANT* pSrc)
+    internal static unsafe int CopyVariant(CComVariant* variant, tagVARIANT* pSrc)
     {
-        return VariantCopy((tagVARIANT*)a, pSrc);
+        return VariantCopy((tagVARIANT*)variant, pSrc);
     }
 
-    internal static unsafe void CopyVariantChecked(CComVariant* a, tagVARIANT* pSrc)
+    internal static unsafe void CopyVariantChecked(CComVariant* variant, tagVARIANT* pSrc)
     {
-        int b = VariantCopy((tagVARIANT*)a, pSrc);
-        if (b < 0)
+        int result = VariantCopy((tagVARIANT*)variant, pSrc);
+        if (result < 0)
         {
-            *(short*)a = 10;
-            *(int*)((nint)a + 8) = b;
-            AtlThrow(b);
+            *(short*)variant = 10;
+            *(int*)((nint)variant + 8) = result;
+            AtlThrow(result);
         }
     }
 
@@ -571,29 +569,29 @@ internal partial class Module1
     /// Transfers ownership: the source handle is zeroed so only one object holds the value.
     /// </summary>
     [SpecialName]
-    internal static unsafe CHandle* MoveHandleAssign(CHandle* a, CHandle* h)
+    internal static unsafe CHandle* MoveHandleAssign(CHandle* handle, CHandle* h)
     {
-        void* b = (void*)(*(int*)h);
+        void* value = (void*)(*(int*)h);
         *(int*)h = 0;
-        *(int*)a = (int)b;
-        return a;
+        *(int*)handle = (int)value;
+        return handle;
     }
 
-    internal static unsafe void AttachHandle(CHandle* a, void* h)
+    internal static unsafe void AttachHandle(CHandle* handle, void* h)
     {
-        *(int*)a = (int)h;
+        *(int*)handle = (int)h;
     }
 
-    internal static unsafe void* DetachHandle(CHandle* a)
+    internal static unsafe void* DetachHandle(CHandle* handle)
     {
-        int b = *(int*)a;
-        *(int*)a = 0;
-        return (void*)b;
+        int value = *(int*)handle;
+        *(int*)handle = 0;
+        return (void*)value;
     }
 
-    internal static unsafe CAtlReleaseManagedClassFactories* GetClassFactoryReleaser(CAtlReleaseManagedClassFactories* a)
+    internal static unsafe CAtlReleaseManagedClassFactories* GetClassFactoryReleaser(CAtlReleaseManagedClassFactories* releaser)
     {
-        return a;
+        return releaser;
     }
 
     /// <summary>
@@ -609,111 +607,111 @@ internal partial class Module1
     /// the key.
     /// </summary>
     [SpecialName]
-    internal static unsafe CRegKey* AssignRegKey(CRegKey* a, CRegKey* key)
+    internal static unsafe CRegKey* AssignRegKey(CRegKey* target, CRegKey* key)
     {
-        HKEY__* b = (HKEY__*)(*(int*)key);
+        HKEY__* hkey = (HKEY__*)(*(int*)key);
         *(int*)key = 0;
         *(int*)((nint)key + 4) = 0;
-        *(int*)a = (int)b;
-        *(int*)((nint)a + 4) = 0;
-        return a;
+        *(int*)target = (int)hkey;
+        *(int*)((nint)target + 4) = 0;
+        return target;
     }
 
-    internal static unsafe HKEY__* DetachRegKey(CRegKey* a)
+    internal static unsafe HKEY__* DetachRegKey(CRegKey* key)
     {
-        int b = *(int*)a;
-        *(int*)a = 0;
-        *(int*)((nint)a + 4) = 0;
-        return (HKEY__*)b;
+        int hkey = *(int*)key;
+        *(int*)key = 0;
+        *(int*)((nint)key + 4) = 0;
+        return (HKEY__*)hkey;
     }
 
-    internal static unsafe void AttachRegKey(CRegKey* a, HKEY__* hKey)
+    internal static unsafe void AttachRegKey(CRegKey* key, HKEY__* hKey)
     {
-        *(int*)a = (int)hKey;
-        *(int*)((nint)a + 4) = 0;
+        *(int*)key = (int)hKey;
+        *(int*)((nint)key + 4) = 0;
     }
 
-    internal static unsafe uint GetElementCount(ElementVector* a)
+    internal static unsafe uint GetElementCount(ElementVector* vector)
     {
-        return (uint)(((int)(*(int*)((nint)a + 16)) - (int)(*(int*)((nint)a + 12))) / 28);
+        return (uint)(((int)(*(int*)((nint)vector + 16)) - (int)(*(int*)((nint)vector + 12))) / 28);
     }
 
     /// <summary>
     /// Positions at or past the used end go to _invalid_parameter_noinfo; elements are 28 bytes
     /// apart.
     /// </summary>
-    internal static unsafe Element* GetElementAt(ElementVector* a, uint _Pos)
+    internal static unsafe Element* GetElementAt(ElementVector* vector, uint _Pos)
     {
-        if (_Pos >= (uint)(((int)(*(int*)((nint)a + 16)) - (int)(*(int*)((nint)a + 12))) / 28))
+        if (_Pos >= (uint)(((int)(*(int*)((nint)vector + 16)) - (int)(*(int*)((nint)vector + 12))) / 28))
         {
             _invalid_parameter_noinfo();
         }
 
-        return (Element*)((int)(_Pos * 28u) + *(int*)((nint)a + 12));
+        return (Element*)((int)(_Pos * 28u) + *(int*)((nint)vector + 12));
     }
 
-    internal static unsafe void ReleaseContainerAux(ElementAuxHolder* a)
+    internal static unsafe void ReleaseContainerAux(ElementAuxHolder* holder)
     {
-        delete((void*)(*(int*)a));
+        delete((void*)(*(int*)holder));
     }
 
-    internal static unsafe ElementAllocator* GetSelf(ElementAllocator* a)
+    internal static unsafe ElementAllocator* GetSelf(ElementAllocator* allocator)
     {
-        return a;
+        return allocator;
     }
 
     [SpecialName]
-    internal static unsafe ElementAllocator* AssignSelf(ElementAllocator* a, ElementAllocator* b)
+    internal static unsafe ElementAllocator* AssignSelf(ElementAllocator* left, ElementAllocator* right)
     {
-        return a;
+        return left;
     }
 
     /// <summary>
     /// Measures from begin to the capacity end at +20, not the used end at +16, and gives 0 when no
     /// buffer exists.
     /// </summary>
-    internal static unsafe uint GetCount(ElementVector* a)
+    internal static unsafe uint GetCount(ElementVector* vector)
     {
-        uint b = (uint)(*(int*)((nint)a + 12));
-        int c;
-        if (b == 0u)
+        uint first = (uint)(*(int*)((nint)vector + 12));
+        int count;
+        if (first == 0u)
         {
-            c = 0;
+            count = 0;
         }
         else
         {
-            c = ((int)(*(int*)((nint)a + 20)) - (int)b) / 28;
+            count = ((int)(*(int*)((nint)vector + 20)) - (int)first) / 28;
         }
 
-        return (uint)c;
+        return (uint)count;
     }
 
-    internal static unsafe ElementIterator* GetBeginIterator(ElementVector* a, ElementIterator* b)
+    internal static unsafe ElementIterator* GetBeginIterator(ElementVector* vector, ElementIterator* iterator)
     {
-        Element* c = (Element*)(*(int*)((nint)a + 12));
-        *(int*)b = 0;
-        if (!((uint)c <= (uint)(*(int*)((nint)a + 16))))
+        Element* first = (Element*)(*(int*)((nint)vector + 12));
+        *(int*)iterator = 0;
+        if (!((uint)first <= (uint)(*(int*)((nint)vector + 16))))
         {
             _invalid_parameter_noinfo();
         }
 
-        *(int*)b = *(int*)a;
-        *(int*)((nint)b + 4) = (int)c;
-        return b;
+        *(int*)iterator = *(int*)vector;
+        *(int*)((nint)iterator + 4) = (int)first;
+        return iterator;
     }
 
-    internal static unsafe ElementIterator* GetEndIterator(ElementVector* a, ElementIterator* b)
+    internal static unsafe ElementIterator* GetEndIterator(ElementVector* vector, ElementIterator* iterator)
     {
-        Element* c = (Element*)(*(int*)((nint)a + 16));
-        *(int*)b = 0;
-        if (!((uint)(*(int*)((nint)a + 12)) <= (uint)c))
+        Element* last = (Element*)(*(int*)((nint)vector + 16));
+        *(int*)iterator = 0;
+        if (!((uint)(*(int*)((nint)vector + 12)) <= (uint)last))
         {
             _invalid_parameter_noinfo();
         }
 
-        *(int*)b = *(int*)a;
-        *(int*)((nint)b + 4) = (int)c;
-        return b;
+        *(int*)iterator = *(int*)vector;
+        *(int*)((nint)iterator + 4) = (int)last;
+        return iterator;
     }
 
     /// <summary>
@@ -722,11 +720,11 @@ internal partial class Module1
     /// 28.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool ReserveCapacity(ElementVector* a, uint _Capacity)
+    internal static unsafe bool ReserveCapacity(ElementVector* vector, uint _Capacity)
     {
-        *(int*)((nint)a + 12) = 0;
-        *(int*)((nint)a + 16) = 0;
-        *(int*)((nint)a + 20) = 0;
+        *(int*)((nint)vector + 12) = 0;
+        *(int*)((nint)vector + 16) = 0;
+        *(int*)((nint)vector + 20) = 0;
         if (_Capacity == 0u)
         {
             return false;
@@ -738,10 +736,10 @@ internal partial class Module1
             ThrowElementVectorTooLong();
         }
 
-        Element* b = AllocateElements((ElementAllocator*)((nint)a + 8), _Capacity);
-        *(int*)((nint)a + 12) = (int)b;
-        *(int*)((nint)a + 16) = (int)b;
-        *(int*)((nint)a + 20) = (int)((int)_Capacity * 28 + (nint)b);
+        Element* elements = AllocateElements((ElementAllocator*)((nint)vector + 8), _Capacity);
+        *(int*)((nint)vector + 12) = (int)elements;
+        *(int*)((nint)vector + 16) = (int)elements;
+        *(int*)((nint)vector + 20) = (int)((int)_Capacity * 28 + (nint)elements);
         return true;
     }
 
@@ -749,229 +747,200 @@ internal partial class Module1
     /// Every element is destroyed before the buffer is freed, and all three pointers are cleared
     /// afterwards even when no buffer existed.
     /// </summary>
-    internal static unsafe void ReleaseElements(ElementVector* a)
+    internal static unsafe void ReleaseElements(ElementVector* vector)
     {
-        Element* b;
-        Element* c;
-        uint d = (uint)(*(int*)((nint)a + 12));
-        if (d != 0u)
+        Element* element;
+        Element* last;
+        uint first = (uint)(*(int*)((nint)vector + 12));
+        if (first != 0u)
         {
-            c = (Element*)(*(int*)((nint)a + 16));
-            b = (Element*)d;
-            if (b != c)
+            last = (Element*)(*(int*)((nint)vector + 16));
+            element = (Element*)first;
+            if (element != last)
             {
                 do
                 {
-                    DestructElement(b);
-                    b = (Element*)((nint)b + 28);
-                } while (b != c);
+                    DestructElement(element);
+                    element = (Element*)((nint)element + 28);
+                } while (element != last);
             }
 
-            delete((void*)(*(int*)((nint)a + 12)));
+            delete((void*)(*(int*)((nint)vector + 12)));
         }
 
-        *(int*)((nint)a + 12) = 0;
-        *(int*)((nint)a + 16) = 0;
-        *(int*)((nint)a + 20) = 0;
+        *(int*)((nint)vector + 12) = 0;
+        *(int*)((nint)vector + 16) = 0;
+        *(int*)((nint)vector + 20) = 0;
     }
 
     /// <summary>
     /// Allocates a 4-byte proxy that points back to the container and stores it in the container's
     /// first field; a failed allocation stores null.
     /// </summary>
-    internal static unsafe ElementAuxHolder* AllocateContainerAux(ElementAuxHolder* a, ElementAllocator* _Al)
+    internal static unsafe ElementAuxHolder* AllocateContainerAux(ElementAuxHolder* holder, ElementAllocator* _Al)
     {
-        void* b = @new(4u);
-        _Aux_cont* c;
-        _Aux_cont* d = (_Aux_cont*)b;
-        bool e = false;
+        void* memory = @new(4u);
+        _Aux_cont* proxy;
+        bool constructed = false;
         try
         {
-            if (b != null)
+            if (memory != null)
             {
-                *(int*)b = (int)a;
-                c = (_Aux_cont*)b;
+                *(int*)memory = (int)holder;
+                proxy = (_Aux_cont*)memory;
             }
             else
             {
-                c = null;
+                proxy = null;
             }
-            e = true;
+            constructed = true;
         }
         finally
         {
-            if (!e)
+            if (!constructed)
             {
-                delete((void*)d, b);
+                delete(memory, memory);
             }
         }
-        *(int*)a = (int)c;
-        return a;
+        *(int*)holder = (int)proxy;
+        return holder;
     }
 
-    internal static unsafe void ReleaseProxy(ElementAuxHolderB* a)
+    internal static unsafe void ReleaseProxy(ElementAuxHolderB* holder)
     {
-        delete((void*)(*(int*)a));
+        delete((void*)(*(int*)holder));
     }
 
-    internal static unsafe void DeallocateElements(ElementAllocator* a, Element* _Ptr, uint __unnamed001)
+    internal static unsafe void DeallocateElements(ElementAllocator* allocator, Element* _Ptr, uint count)
     {
-        delete((void*)_Ptr);
+        delete(_Ptr);
     }
 
-    internal static unsafe uint GetMaxSize(ElementVector* a)
+    internal static unsafe uint GetMaxSize(ElementVector* vector)
     {
         return 153391689u;
     }
 
-    internal static unsafe void DestroyRange(ElementVector* a, Element* _First, Element* _Last)
+    internal static unsafe void DestroyRange(ElementVector* vector, Element* _First, Element* _Last)
     {
-        Element* b = _First;
+        Element* element = _First;
         if (_First != _Last)
         {
             do
             {
-                DestructElement(b);
-                b = (Element*)((nint)b + 28);
-            } while (b != _Last);
+                DestructElement(element);
+                element = (Element*)((nint)element + 28);
+            } while (element != _Last);
         }
     }
 
-    internal static unsafe ElementAuxHolderB* AllocateAuxContainer(ElementAuxHolderB* a, ElementAllocator* _Al)
+    internal static unsafe ElementAuxHolderB* AllocateAuxContainer(ElementAuxHolderB* holder, ElementAllocator* _Al)
     {
-        void* b = @new(4u);
-        _Aux_cont* c;
-        _Aux_cont* d = (_Aux_cont*)b;
-        bool e = false;
+        void* memory = @new(4u);
+        _Aux_cont* proxy;
+        bool constructed = false;
         try
         {
-            if (b != null)
+            if (memory != null)
             {
-                *(int*)b = (int)a;
-                c = (_Aux_cont*)b;
+                *(int*)memory = (int)holder;
+                proxy = (_Aux_cont*)memory;
             }
             else
             {
-                c = null;
+                proxy = null;
             }
-            e = true;
+            constructed = true;
         }
         finally
         {
-            if (!e)
+            if (!constructed)
             {
-                delete((void*)d, b);
+                delete(memory, memory);
             }
         }
-        *(int*)a = (int)c;
-        return a;
+        *(int*)holder = (int)proxy;
+        return holder;
     }
 
     /// <summary>
     /// The pointer must lie in [begin, end], end included; the iterator records the container's
     /// proxy so later comparisons can check that both come from the same container.
     /// </summary>
-    internal static unsafe ElementIterator* MakeIteratorFromPointer(ElementIterator* a, Element* _Ptr, _Container_base_aux* _Pvector)
+    internal static unsafe ElementIterator* MakeIteratorFromPointer(ElementIterator* iterator, Element* _Ptr, _Container_base_aux* _Pvector)
     {
-        *(int*)a = 0;
+        *(int*)iterator = 0;
         if (_Pvector == null || (uint)(*(int*)((nint)_Pvector + 12)) > (uint)_Ptr || !((uint)_Ptr <= (uint)(*(int*)((nint)_Pvector + 16))))
         {
             _invalid_parameter_noinfo();
         }
 
-        *(int*)a = *(int*)_Pvector;
-        *(int*)((nint)a + 4) = (int)_Ptr;
-        return a;
+        *(int*)iterator = *(int*)_Pvector;
+        *(int*)((nint)iterator + 4) = (int)_Ptr;
+        return iterator;
     }
 
     /// <summary>
     /// Both iterators must carry the same non-null proxy. The byte gap is divided by 28. Example:
     /// 56 bytes apart gives 2.
     /// </summary>
-    internal static unsafe int GetIteratorDistance(ElementConstIterator* a, ElementConstIterator* _Right)
+    internal static unsafe int GetIteratorDistance(ElementConstIterator* iterator, ElementConstIterator* _Right)
     {
-        uint b = (uint)(*(int*)a);
-        int c;
-        if (b == 0u)
-        {
-            c = 0;
-        }
-        else
-        {
-            c = 1;
-        }
-        if ((sbyte)c == 0 || (sbyte)((int)b == *(int*)_Right ? 1 : 0) == 0)
+        uint owner = (uint)(*(int*)iterator);
+        if (owner == 0u || (int)owner != *(int*)_Right)
         {
             _invalid_parameter_noinfo();
         }
 
-        return ((int)(*(int*)((nint)a + 4)) - (int)(*(int*)((nint)_Right + 4))) / 28;
+        return ((int)(*(int*)((nint)iterator + 4)) - (int)(*(int*)((nint)_Right + 4))) / 28;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsIteratorNotEqual(ElementConstIterator* a, ElementConstIterator* _Right)
+    internal static unsafe bool IsIteratorNotEqual(ElementConstIterator* iterator, ElementConstIterator* _Right)
     {
-        uint b = (uint)(*(int*)a);
-        int c;
-        if (b == 0u)
-        {
-            c = 0;
-        }
-        else
-        {
-            c = 1;
-        }
-        if ((sbyte)c == 0 || (sbyte)((int)b == *(int*)_Right ? 1 : 0) == 0)
+        uint owner = (uint)(*(int*)iterator);
+        if (owner == 0u || (int)owner != *(int*)_Right)
         {
             _invalid_parameter_noinfo();
         }
 
-        return (sbyte)((sbyte)(*(int*)((nint)a + 4) == *(int*)((nint)_Right + 4) ? 1 : 0) == 0 ? 1 : 0) != 0;
+        return *(int*)((nint)iterator + 4) != *(int*)((nint)_Right + 4);
     }
 
-    internal static unsafe uint GetMaxCount(ElementAllocator* a)
+    internal static unsafe uint GetMaxCount(ElementAllocator* allocator)
     {
         return 153391689u;
     }
 
-    internal static unsafe ElementIterator* AdvanceIterator(ElementIterator* a, int _Off)
+    internal static unsafe ElementIterator* AdvanceIterator(ElementIterator* iterator, int _Off)
     {
-        AdvanceConstIterator((ElementConstIterator*)a, _Off);
-        return a;
+        AdvanceConstIterator((ElementConstIterator*)iterator, _Off);
+        return iterator;
     }
 
-    internal static unsafe ElementConstIterator* MakeIterator(ElementConstIterator* a, Element* _Ptr, _Container_base_aux* _Pvector)
+    internal static unsafe ElementConstIterator* MakeIterator(ElementConstIterator* iterator, Element* _Ptr, _Container_base_aux* _Pvector)
     {
-        *(int*)a = 0;
+        *(int*)iterator = 0;
         if (_Pvector == null || (uint)(*(int*)((nint)_Pvector + 12)) > (uint)_Ptr || !((uint)_Ptr <= (uint)(*(int*)((nint)_Pvector + 16))))
         {
             _invalid_parameter_noinfo();
         }
 
-        *(int*)a = *(int*)_Pvector;
-        *(int*)((nint)a + 4) = (int)_Ptr;
-        return a;
+        *(int*)iterator = *(int*)_Pvector;
+        *(int*)((nint)iterator + 4) = (int)_Ptr;
+        return iterator;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsIteratorEqual(ElementConstIterator* a, ElementConstIterator* _Right)
+    internal static unsafe bool IsIteratorEqual(ElementConstIterator* iterator, ElementConstIterator* _Right)
     {
-        uint b = (uint)(*(int*)a);
-        int c;
-        if (b == 0u)
-        {
-            c = 0;
-        }
-        else
-        {
-            c = 1;
-        }
-        if ((sbyte)c == 0 || (sbyte)((int)b == *(int*)_Right ? 1 : 0) == 0)
+        uint owner = (uint)(*(int*)iterator);
+        if (owner == 0u || (int)owner != *(int*)_Right)
         {
             _invalid_parameter_noinfo();
         }
 
-        return (sbyte)(*(int*)((nint)a + 4) == *(int*)((nint)_Right + 4) ? 1 : 0) != 0;
+        return *(int*)((nint)iterator + 4) == *(int*)((nint)_Right + 4);
     }
 
     internal static unsafe zo* InitializeZeroO(zo* a)
@@ -992,45 +961,45 @@ internal partial class Module1
     /// </summary>
     internal static unsafe Element* CopyRangeForward(Element* _First, Element* _Last, Element* _Dest)
     {
-        Element* a;
-        Element* b;
-        Element* c = (Element*)(((nint)_Last - (nint)_First) / 28 * 28 + (nint)_Dest);
-        a = _First;
+        Element* source;
+        Element* offset;
+        Element* end = (Element*)(((nint)_Last - (nint)_First) / 28 * 28 + (nint)_Dest);
+        source = _First;
         if (_First != _Last)
         {
-            b = (Element*)((nint)_Dest - (nint)_First);
+            offset = (Element*)((nint)_Dest - (nint)_First);
             do
             {
-                AssignElement((Element*)((nint)b + (nint)a), a);
-                a = (Element*)((nint)a + 28);
-            } while (a != _Last);
+                AssignElement((Element*)((nint)offset + (nint)source), source);
+                source = (Element*)((nint)source + 28);
+            } while (source != _Last);
         }
-        return c;
+        return end;
     }
 
     internal static unsafe void DestroyElements(Element* _First, Element* _Last, ElementAllocator* _Al)
     {
-        Element* a = _First;
+        Element* element = _First;
         if (_First != _Last)
         {
             do
             {
-                DestructElement(a);
-                a = (Element*)((nint)a + 28);
-            } while (a != _Last);
+                DestructElement(element);
+                element = (Element*)((nint)element + 28);
+            } while (element != _Last);
         }
     }
 
     internal static unsafe void FillRange(Element* _First, Element* _Last, Element* _Val)
     {
-        Element* a = _First;
+        Element* element = _First;
         if (_First != _Last)
         {
             do
             {
-                AssignElement(a, _Val);
-                a = (Element*)((nint)a + 28);
-            } while (a != _Last);
+                AssignElement(element, _Val);
+                element = (Element*)((nint)element + 28);
+            } while (element != _Last);
         }
     }
 
@@ -1040,25 +1009,25 @@ internal partial class Module1
     /// </summary>
     internal static unsafe Element* CopyRangeBackward(Element* _First, Element* _Last, Element* _Dest)
     {
-        Element* a;
-        Element* b;
-        Element* c = (Element*)((nint)_Dest - ((nint)_Last - (nint)_First) / 28 * 28);
-        a = _Last;
+        Element* source;
+        Element* offset;
+        Element* start = (Element*)((nint)_Dest - ((nint)_Last - (nint)_First) / 28 * 28);
+        source = _Last;
         if (_First != _Last)
         {
-            b = (Element*)((nint)_Dest - (nint)_Last);
+            offset = (Element*)((nint)_Dest - (nint)_Last);
             do
             {
-                a = (Element*)((nint)a - 28);
-                AssignElement((Element*)((nint)b + (nint)a), a);
-            } while (a != _First);
+                source = (Element*)((nint)source - 28);
+                AssignElement((Element*)((nint)offset + (nint)source), source);
+            } while (source != _First);
         }
-        return c;
+        return start;
     }
 
-    internal static unsafe PointerWrapper* GetSelfTag(PointerWrapper* a, ElementAllocator* b)
+    internal static unsafe PointerWrapper* GetSelfTag(PointerWrapper* tag, ElementAllocator* allocator)
     {
-        return a;
+        return tag;
     }
 
     internal static unsafe Element* DereferenceIterator(Element** _It)
@@ -1066,36 +1035,35 @@ internal partial class Module1
         return *_It;
     }
 
-    internal static unsafe random_access_iterator_tag* GetRandomAccessTagSelf(random_access_iterator_tag* a, Element** b, Element** c)
+    internal static unsafe random_access_iterator_tag* GetRandomAccessTagSelf(random_access_iterator_tag* tag, Element** first, Element** second)
     {
-        return a;
+        return tag;
     }
 
-    internal static unsafe _Nonscalar_ptr_iterator_tag CreateNonscalarTag(Element** a, Element** b)
+    internal static unsafe _Nonscalar_ptr_iterator_tag CreateNonscalarTag(Element** first, Element** second)
     {
-        _Nonscalar_ptr_iterator_tag c;
-        return c;
+        return default(_Nonscalar_ptr_iterator_tag);
     }
 
-    internal static unsafe Element* CopyRangeWithTag(Element* _First, Element* _Last, Element* _Dest, random_access_iterator_tag __unnamed003, _Nonscalar_ptr_iterator_tag __unnamed004, _Range_checked_iterator_tag __unnamed005)
+    internal static unsafe Element* CopyRangeWithTag(Element* _First, Element* _Last, Element* _Dest, random_access_iterator_tag categoryTag, _Nonscalar_ptr_iterator_tag pointerTag, _Range_checked_iterator_tag checkedTag)
     {
-        Element* a;
-        Element* b;
-        Element* c = (Element*)(((nint)_Last - (nint)_First) / 28 * 28 + (nint)_Dest);
-        a = _First;
+        Element* source;
+        Element* offset;
+        Element* end = (Element*)(((nint)_Last - (nint)_First) / 28 * 28 + (nint)_Dest);
+        source = _First;
         if (_First != _Last)
         {
-            b = (Element*)((nint)_Dest - (nint)_First);
+            offset = (Element*)((nint)_Dest - (nint)_First);
             do
             {
-                AssignElement((Element*)((nint)b + (nint)a), a);
-                a = (Element*)((nint)a + 28);
-            } while (a != _Last);
+                AssignElement((Element*)((nint)offset + (nint)source), source);
+                source = (Element*)((nint)source + 28);
+            } while (source != _Last);
         }
-        return c;
+        return end;
     }
 
-    internal static unsafe void DestroyRangeWithTag(Element* _First, Element* _Last, ElementAllocator* _Al, _Nonscalar_ptr_iterator_tag __unnamed003)
+    internal static unsafe void DestroyRangeWithTag(Element* _First, Element* _Last, ElementAllocator* _Al, _Nonscalar_ptr_iterator_tag pointerTag)
     {
         if (_First != _Last)
         {
@@ -1119,67 +1087,63 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe _Swap_move_tag CreateSwapMoveTag(Element** a)
+    internal static unsafe _Swap_move_tag CreateSwapMoveTag(Element** iterator)
     {
-        _Swap_move_tag b;
-        return b;
+        return default(_Swap_move_tag);
     }
 
     /// <summary>
     /// Back to front like CopyRangeBackward, but each element goes through ExchangeElements rather
     /// than AssignElement.
     /// </summary>
-    internal static unsafe Element* MoveRangeBackward(Element* _First, Element* _Last, Element* _Dest, random_access_iterator_tag __unnamed003, _Swap_move_tag _Move_cat, _Range_checked_iterator_tag __unnamed005)
+    internal static unsafe Element* MoveRangeBackward(Element* _First, Element* _Last, Element* _Dest, random_access_iterator_tag categoryTag, _Swap_move_tag _Move_cat, _Range_checked_iterator_tag checkedTag)
     {
-        Element* a;
-        Element* b;
-        Element* c = (Element*)((nint)_Dest - ((nint)_Last - (nint)_First) / 28 * 28);
-        a = _Last;
+        Element* source;
+        Element* offset;
+        Element* start = (Element*)((nint)_Dest - ((nint)_Last - (nint)_First) / 28 * 28);
+        source = _Last;
         if (_First != _Last)
         {
-            b = (Element*)((nint)_Dest - (nint)_Last);
+            offset = (Element*)((nint)_Dest - (nint)_Last);
             do
             {
-                a = (Element*)((nint)a - 28);
-                ExchangeElements((Element*)((nint)b + (nint)a), a);
-            } while (a != _First);
+                source = (Element*)((nint)source - 28);
+                ExchangeElements((Element*)((nint)offset + (nint)source), source);
+            } while (source != _First);
         }
-        return c;
+        return start;
     }
 
     /// <summary>
     /// A null _Ptr skips construction. If CopyConstructElement throws, the finally block calls the
     /// two-pointer delete on the same address.
     /// </summary>
-    internal static unsafe void ConstructAt(ElementAllocator* a, Element* _Ptr, Element* _Val)
+    internal static unsafe void ConstructAt(ElementAllocator* allocator, Element* _Ptr, Element* _Val)
     {
-        Element* b;
-        void* c = _Ptr;
-        b = _Ptr;
-        bool d = false;
+        bool constructed = false;
         try
         {
             if (_Ptr != null)
             {
                 CopyConstructElement(_Ptr, _Val);
             }
-            d = true;
+            constructed = true;
         }
         finally
         {
-            if (!d)
+            if (!constructed)
             {
-                delete((void*)b, c);
+                delete(_Ptr, _Ptr);
             }
         }
     }
 
-    internal static unsafe void DestroyAt(ElementAllocator* a, Element* _Ptr)
+    internal static unsafe void DestroyAt(ElementAllocator* allocator, Element* _Ptr)
     {
         DestructElement(_Ptr);
     }
 
-    internal static unsafe Element* DereferenceIteratorChecked(Element** _It, _Unchanged_checked_iterator_base_type_tag __unnamed001)
+    internal static unsafe Element* DereferenceIteratorChecked(Element** _It, _Unchanged_checked_iterator_base_type_tag baseTypeTag)
     {
         return *_It;
     }
@@ -1187,7 +1151,7 @@ internal partial class Module1
     /// <summary>
     /// Returns the destination position just past the last element written.
     /// </summary>
-    internal static unsafe Element* CopyRangeForwardWithTag(Element* _First, Element* _Last, Element* _Dest, forward_iterator_tag __unnamed003, _Nonscalar_ptr_iterator_tag __unnamed004, _Range_checked_iterator_tag __unnamed005)
+    internal static unsafe Element* CopyRangeForwardWithTag(Element* _First, Element* _Last, Element* _Dest, forward_iterator_tag categoryTag, _Nonscalar_ptr_iterator_tag pointerTag, _Range_checked_iterator_tag checkedTag)
     {
         if (_First != _Last)
         {
@@ -1204,7 +1168,7 @@ internal partial class Module1
     /// <summary>
     /// Returns the first destination element written.
     /// </summary>
-    internal static unsafe Element* MoveRangeBackwardWithTag(Element* _First, Element* _Last, Element* _Dest, forward_iterator_tag __unnamed003, _Swap_move_tag __unnamed004, _Range_checked_iterator_tag __unnamed005)
+    internal static unsafe Element* MoveRangeBackwardWithTag(Element* _First, Element* _Last, Element* _Dest, forward_iterator_tag categoryTag, _Swap_move_tag moveTag, _Range_checked_iterator_tag checkedTag)
     {
         if (_First != _Last)
         {
@@ -1220,23 +1184,20 @@ internal partial class Module1
 
     internal static unsafe void ConstructInPlace(Element* _Ptr, Element* _Val)
     {
-        Element* a;
-        void* b = _Ptr;
-        a = _Ptr;
-        bool c = false;
+        bool constructed = false;
         try
         {
             if (_Ptr != null)
             {
                 CopyConstructElement(_Ptr, _Val);
             }
-            c = true;
+            constructed = true;
         }
         finally
         {
-            if (!c)
+            if (!constructed)
             {
-                delete((void*)a, b);
+                delete(_Ptr, _Ptr);
             }
         }
     }
@@ -1247,18 +1208,18 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Always destroys the element, but frees the memory only when bit 0 of b is set; the pointer
-    /// is returned in both cases.
+    /// Always destroys the element, but frees the memory only when bit 0 of flags is set; the
+    /// pointer is returned in both cases.
     /// </summary>
-    internal static unsafe void* ReleaseAndReturn(Element* a, uint b)
+    internal static unsafe void* ReleaseAndReturn(Element* element, uint flags)
     {
-        DestructElement(a);
-        if ((b & 1u) != 0u)
+        DestructElement(element);
+        if ((flags & 1u) != 0u)
         {
-            delete((void*)a);
+            delete(element);
         }
 
-        return (void*)a;
+        return element;
     }
 
     internal static unsafe void SwapElements(Element* _Left, Element* _Right)
@@ -1275,25 +1236,15 @@ internal partial class Module1
     /// An iterator counts as valid exactly when its first field is nonzero.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsIteratorValid(_Iterator_base_secure* a)
+    internal static unsafe bool IsIteratorValid(_Iterator_base_secure* iterator)
     {
-        int b;
-        if (*(int*)a == 0)
-        {
-            b = 0;
-        }
-        else
-        {
-            b = 1;
-        }
-
-        return (sbyte)b != 0;
+        return *(int*)iterator != 0;
     }
 
-    internal static unsafe Variant* InitializeVariantType(Variant* a)
+    internal static unsafe Variant* InitializeVariantType(Variant* variant)
     {
-        *(int*)a = 13;
-        return a;
+        *(int*)variant = 13;
+        return variant;
     }
 
     internal static unsafe void DestroyObject(ady* a)
