@@ -211,7 +211,7 @@ internal partial class Module1
         return _Dest + count;
     }
 
-    internal static unsafe void FillNLongChecked(long** _First, uint _Count, long** _Val, std.LongAllocator* allocator, std._Scalar_ptr_iterator_tag pointerTag, std._Range_checked_iterator_tag checkedTag)
+    internal static unsafe void FillNCheckedLong(long** _First, uint _Count, long** _Val, std.LongAllocator* allocator, std._Scalar_ptr_iterator_tag pointerTag, std._Range_checked_iterator_tag checkedTag)
     {
         for (; _Count > 0u; _Count--, _First++)
         {
@@ -328,7 +328,7 @@ internal partial class Module1
         return _Dest + count;
     }
 
-    internal static unsafe void FillNLongChecked2(long** _First, uint _Count, long** _Val, std._Range_checked_iterator_tag checkedTag)
+    internal static unsafe void FillNLongChecked(long** _First, uint _Count, long** _Val, std._Range_checked_iterator_tag checkedTag)
     {
         for (; _Count > 0u; _Count--, _First++)
         {
@@ -341,14 +341,14 @@ internal partial class Module1
     /// the allocation returns null, the result is null and ConstructRandomEvictionsBuffer is not
     /// called.
     /// </summary>
-    internal static unsafe IBuffer* CreateRandomEvictionsBuffer(SpatialIndex.IStorageManager* @in, PropertySet* in2)
+    internal static unsafe IBuffer* CreateRandomEvictionsBuffer(SpatialIndex.IStorageManager* storage, PropertySet* properties)
     {
         RandomEvictionsBuffer* memory = (RandomEvictionsBuffer*)@new(52u);
         bool constructed = false;
         RandomEvictionsBuffer* buffer;
         try
         {
-            buffer = memory != null ? ConstructRandomEvictionsBuffer(memory, @in, in2) : null;
+            buffer = memory != null ? ConstructRandomEvictionsBuffer(memory, storage, properties) : null;
             // This is set only after ConstructRandomEvictionsBuffer returns, so if construction
             // throws, the finally block frees the raw memory and the exception continues up to the
             // caller.
@@ -427,7 +427,7 @@ internal partial class Module1
     }
 
     [SpecialName]
-    internal static unsafe std.NodePointerAllocator* SpecialPtrAssign(std.NodePointerAllocator* left, std.NodePointerAllocator* right)
+    internal static unsafe std.NodePointerAllocator* NodePointerAllocatorAssign(std.NodePointerAllocator* left, std.NodePointerAllocator* right)
     {
         return left;
     }
@@ -473,7 +473,7 @@ internal partial class Module1
     /// Stores the stream pointer at offset 0 and points both link fields, at offsets 4 and 8, back
     /// at the list itself. ObjectListIsEnd treats that self-link as the end.
     /// </summary>
-    internal static unsafe BufferLayout* InitObjectList(BufferLayout* list, IObjectStream* p)
+    internal static unsafe ObjectList* InitObjectList(ObjectList* list, IObjectStream* p)
     {
         *(int*)list = (int)p;
         *(int*)((byte*)list + 8) = (int)list;
@@ -481,12 +481,12 @@ internal partial class Module1
         return list;
     }
 
-    internal static unsafe void ReleaseObjectList(BufferLayout* list)
+    internal static unsafe void ReleaseObjectList(ObjectList* list)
     {
         DestructObjectList(list);
     }
 
-    internal static unsafe IObjectStream* ObjectListStream(BufferLayout* list)
+    internal static unsafe IObjectStream* ObjectListStream(ObjectList* list)
     {
         return (IObjectStream*)*(int*)list;
     }
@@ -789,7 +789,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool ObjectListIsEnd(BufferLayout* list)
+    internal static unsafe bool ObjectListIsEnd(ObjectList* list)
     {
         int next = *(int*)((byte*)list + 4);
         return next == 0 || next == (int)list;

@@ -31,7 +31,7 @@ internal unsafe partial class Module1
     [DllImport(NATIVE)] internal static extern void AssignNodeRange(std.ObRange* range, SpatialIndex.RTree.Node** value);
     [DllImport(NATIVE)] internal static extern void DestructLinkedNode(LinkedNode* node);
     [DllImport(NATIVE)] internal static extern void DestructNodeSlot(NodeSlot* slot);
-    [DllImport(NATIVE)] internal static extern void DestructObjectList(BufferLayout* list);
+    [DllImport(NATIVE)] internal static extern void DestructObjectList(ObjectList* list);
     [DllImport(NATIVE)] internal static extern void DestructNodeRecord(NodeRecord* record);
     [DllImport(NATIVE)] internal static extern void ThrowNodeVectorTooLong();
     [DllImport(NATIVE)] internal static extern NodeRecord* AllocateNodeRecords(std.NodeRecordAllocator* allocator, uint count);

@@ -102,7 +102,7 @@ internal struct ElementIterator { }
 internal struct ElementAuxHolderB { }
 internal struct zo { }
 internal struct zp { }
-internal struct BufferLayout { }
+internal struct ObjectList { }
 internal struct HKEY__ { }
 internal struct LinkedNode { }
 internal struct NodePool { }
