@@ -40,7 +40,7 @@ namespace SpatialLibrary
             this.Dispose(false);
         }
 
-        private unsafe void ffl() {
+        private unsafe void DestroyTree() {
             if (tree != null) {
                 Index_Destroy((System.IntPtr)tree);
                 tree = null;
@@ -96,18 +96,18 @@ namespace SpatialLibrary
             return (int)report;
         }
         /// <summary>
-        /// Does nothing unless a is true, so every call with false does no work.
+        /// Does nothing unless disposing is true, so every call with false does no work.
         /// </summary>
-        protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool a) {
-            if (a) {
-                ffl();
+        protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing) {
+            if (disposing) {
+                DestroyTree();
             }
         }
         public void Dispose() {
             this.Dispose(true);
             // Runs after Dispose(true), so finalization is skipped only once cleanup has
             // completed.
-            System.GC.SuppressFinalize((object)this);
+            System.GC.SuppressFinalize(this);
         }
     }    
 }
