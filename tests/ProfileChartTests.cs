@@ -70,7 +70,7 @@ namespace Tests
                 using (Graphics graphics = Graphics.FromImage(bitmap))
                 {
                     chart.SetWindowSize(new Rectangle(0, 0, 440, 220));
-                    chart.draw_something(graphics);
+                    chart.DrawChart(graphics);
                 }
                 return bitmap;
             });

@@ -62,7 +62,7 @@ namespace AltitudeProfile
             Controls.Add(values);
             Controls.Add(readouts);
 
-            chart.Paint += delegate (object sender, PaintEventArgs e) { profile.draw_something(e.Graphics); };
+            chart.Paint += delegate (object sender, PaintEventArgs e) { profile.DrawChart(e.Graphics); };
             chart.Resize += delegate { profile.SetWindowSize(chart.ClientRectangle); chart.Invalidate(); };
             chart.MouseDown += delegate (object sender, MouseEventArgs e) { mouse_down_x = e.X; };
             chart.MouseUp += ChartMouseUp;

@@ -92,8 +92,8 @@ namespace AltitudeProfile
         private SetActiveInterval set_active_interval_fun;
 
         private bool is_shown;
-        private ValuesComputedEventHandler vceh;
-        private NeedRedrawEventHandler nreh;
+        private ValuesComputedEventHandler values_computed_handler;
+        private NeedRedrawEventHandler need_redraw_handler;
         public XAxisValues XAxis
         {
             get { return xaxis; }
@@ -238,8 +238,8 @@ namespace AltitudeProfile
             // Handlers are subscribed before ComputeParams and Show, so the first paint can raise
             // ValuesComputed.
             form = new AltProfileForm(this);
-            ValuesComputed += vceh = new ValuesComputedEventHandler(form.ValuesComputed);
-            NeedRedraw += nreh = new NeedRedrawEventHandler(form.NeedRedraw);
+            ValuesComputed += values_computed_handler = new ValuesComputedEventHandler(form.ValuesComputed);
+            NeedRedraw += need_redraw_handler = new NeedRedrawEventHandler(form.NeedRedraw);
             is_shown = true;
             ComputeParams();
 
@@ -349,7 +349,7 @@ namespace AltitudeProfile
 
             if (is_shown)
             {
-                // Throttles redraws. The timestamp is reset only in draw_something, so a redraw
+                // Throttles redraws. The timestamp is reset only in DrawChart, so a redraw
                 // that never paints will trigger again on every append.
                 if ((DateTime.Now - last_redraw).TotalSeconds >= redraw_interval) {
                     ComputeParams();
@@ -542,28 +542,27 @@ namespace AltitudeProfile
                 }
             }
 
-            InternalTrackItem additional = new InternalTrackItem(track, additional_altitudes);
+            InternalTrackItem added_item = new InternalTrackItem(track, additional_altitudes);
             // Extra altitudes belong to one point only and must be set again before the next
             // append.
             additional_altitudes = null;
             additional_altitudes_pos = 0;
-            additional.distance_from_start = additional.distance_to_prev + (active_track.Count > 0 ? active_track[active_track.Count - 1].distance_from_start : 0);
-            additional.time_from_start = time_from_prev_point + (active_track.Count > 0 ? active_track[active_track.Count - 1].time_from_start : 0);
-            active_track.Add(additional);
+            added_item.distance_from_start = added_item.distance_to_prev + (active_track.Count > 0 ? active_track[active_track.Count - 1].distance_from_start : 0);
+            added_item.time_from_start = time_from_prev_point + (active_track.Count > 0 ? active_track[active_track.Count - 1].time_from_start : 0);
+            active_track.Add(added_item);
 
-            time_no_breaks_stop = additional.time_from_start;
+            time_no_breaks_stop = added_item.time_from_start;
 
             //Find min and max heights
-            foreach (double _height in additional.height)
+            foreach (double _height in added_item.height)
             {
-                double double_height = (double)_height;
-                if (double_height > active_max_height)
+                if (_height > active_max_height)
                 {
-                    active_max_height = double_height;
+                    active_max_height = _height;
                 }
-                if (double_height < active_min_height)
+                if (_height < active_min_height)
                 {
-                    active_min_height = double_height;
+                    active_min_height = _height;
                 }
             }
 
@@ -633,7 +632,7 @@ namespace AltitudeProfile
                 // finite scale.
                 if (active_max_height - active_min_height < 1)
                 {
-                    active_y_alt_step = (height - margin) / (double)(1);
+                    active_y_alt_step = (height - margin) / 1.0;
                 }
                 else
                 {
@@ -649,7 +648,7 @@ namespace AltitudeProfile
          * Main method drawing the chart
          */
         int[] pixel_idx_arr;
-        public int draw_something(Graphics g)
+        public int DrawChart(Graphics g)
         {
             last_redraw = DateTime.Now;
             if (active_track != null && active_track.Count > 0)
@@ -659,7 +658,6 @@ namespace AltitudeProfile
                 if (left_boundary != -1 && right_boundary != -1)
                 {
                     boundary_avail = true;
-                    Brush brush = Brushes.AliceBlue;
                     int first_x;
                     int second_x;
                     if (xaxis == XAxisValues.Distance)
@@ -677,7 +675,7 @@ namespace AltitudeProfile
                         first_x = margin + (int)((active_track[left_boundary].date - draw_date_start) * active_x_step);
                         second_x = margin + (int)((active_track[right_boundary].date - draw_date_start) * active_x_step);
                     }
-                    g.FillRectangle(brush, first_x, 0, (second_x - first_x + 1), height);
+                    g.FillRectangle(Brushes.AliceBlue, first_x, 0, (second_x - first_x + 1), height);
                 }
 
                 Pen pen_red = new Pen(Color.Red);
@@ -720,9 +718,9 @@ namespace AltitudeProfile
                 int cursor_s1 = 0;
                 int cursor_s2 = 0;
 
-                double xmin_height = prev_item.height[0];
-                double hsum_ymin = 0;
-                double hsum_ymax = 0;
+                double prev_height = prev_item.height[0];
+                double ascent = 0;
+                double descent = 0;
 
                 // Clearing is needed because the axis scale or the start index may have changed
                 // since the last draw. Stale entries would map clicks to the wrong points.
@@ -805,33 +803,31 @@ namespace AltitudeProfile
                             cursor_w1--;
                         }
 
-                        double x_new_height_ang_cl = 0;
+                        double main_height = 0;
                         for (int j = 0; j < altitude_count; j++)
                         {
                             double x_new_height = height_sums[j] / (cursor_w1 + cursor_w2);
                             if (j == 0)
                             {
-                                x_new_height_ang_cl = x_new_height;
+                                main_height = x_new_height;
                             }
 
-                            Graphics a_g = g;
-                            Pen a_pen;
+                            Pen pen;
                             switch (j)
                             {
                                 case 1:
-                                    a_pen = pen_magenta;
+                                    pen = pen_magenta;
                                     break;
                                 case 0:
-                                    a_pen = pen_red;
+                                    pen = pen_red;
                                     break;
                                 default:
-                                    a_pen = pen_dark_red;
+                                    pen = pen_dark_red;
                                     break;
                             }
-                            Point a_point = prev_point[j];
                             new_point = new Point(margin + cursor_x,
                                                 height - margin - (int)((x_new_height - active_min_height) * active_y_alt_step));
-                            a_g.DrawLine(a_pen, a_point, new_point);
+                            g.DrawLine(pen, prev_point[j], new_point);
                             
                             prev_point[j] = new_point;
                         }
@@ -840,15 +836,15 @@ namespace AltitudeProfile
                         // inside the selection when there is one.
                         if (!boundary_avail || (boundary_avail && ((i >= left_boundary) && (i <= right_boundary))))
                         {
-                            if (x_new_height_ang_cl > xmin_height)
+                            if (main_height > prev_height)
                             {
-                                hsum_ymin += x_new_height_ang_cl - xmin_height;
+                                ascent += main_height - prev_height;
                             } else
                             {
-                                hsum_ymax += xmin_height - x_new_height_ang_cl;
+                                descent += prev_height - main_height;
                             }
                         }
-                        xmin_height = x_new_height_ang_cl;
+                        prev_height = main_height;
                     }
 
                     if (isSpeed)
@@ -901,31 +897,31 @@ namespace AltitudeProfile
 
                 this.DrawAxes(g);
                 pen_red.Dispose(); pen_magenta.Dispose(); pen_dark_red.Dispose(); pen_blue.Dispose();
-                double x_len1 = 0;
+                double x_span = 0;
                 if (boundary_avail)
                 {
                     if (xaxis == XAxisValues.ElapsedTimeNoBreaks)
                     {
-                        x_len1 = (active_track[right_boundary].time_from_start - active_track[left_boundary].time_from_start);
+                        x_span = (active_track[right_boundary].time_from_start - active_track[left_boundary].time_from_start);
                     } else
                     {
-                        x_len1 = (active_track[right_boundary].date - active_track[left_boundary].date);
+                        x_span = (active_track[right_boundary].date - active_track[left_boundary].date);
                     }
                 }
                 else
                 {
                     if (xaxis == XAxisValues.ElapsedTimeNoBreaks)
                     {
-                        x_len1 = (time_no_breaks_stop - draw_time_no_breaks_start);
+                        x_span = (time_no_breaks_stop - draw_time_no_breaks_start);
                     }
                     else
                     {
-                        x_len1 = (date_stop - draw_date_start);
+                        x_span = (date_stop - draw_date_start);
                     }
                 }
                 // Reports ascent, descent, distance in metres and span in seconds, for the
                 // selection when there is one and otherwise for the visible part.
-                ValuesComputed(this, new ComputedValues(hsum_ymin, hsum_ymax, boundary_avail ? (active_track[right_boundary].distance_from_start - active_track[left_boundary].distance_from_start) : (distance_stop - draw_distance_start), x_len1));
+                ValuesComputed(this, new ComputedValues(ascent, descent, boundary_avail ? (active_track[right_boundary].distance_from_start - active_track[left_boundary].distance_from_start) : (distance_stop - draw_distance_start), x_span));
             }
             return 0;
         }
@@ -933,11 +929,11 @@ namespace AltitudeProfile
         /*
          * Supplemental method for computing axis steps
          */
-        private bool ComputeSteps(int wsize, double active_min_height, double active_max_height, int unit_step, ref double[] steps, int multiplier,
+        private bool ComputeSteps(int wsize, double min_value, double max_value, int unit_step, ref double[] steps, int multiplier,
                                   out double min_show_val, out double max_show_val, out double out_mul)
         {
             double max_steps = (wsize - margin) / (double)unit_step;
-            double desired_step = (active_max_height - active_min_height) / max_steps;
+            double desired_step = (max_value - min_value) / max_steps;
             if (desired_step < 1)
             {
                 min_show_val = 0;
@@ -971,8 +967,8 @@ namespace AltitudeProfile
 
             // Rounds the minimum up and the maximum down to whole steps, so every tick lies inside
             // the data range.
-            min_show_val = Math.Floor(active_min_height / min_step + 0.999999999999) * min_step;
-            max_show_val = Math.Floor(active_max_height / min_step) * min_step;
+            min_show_val = Math.Floor(min_value / min_step + 0.999999999999) * min_step;
+            max_show_val = Math.Floor(max_value / min_step) * min_step;
             out_mul = min_step;
 
             return true;
@@ -980,28 +976,28 @@ namespace AltitudeProfile
 
         public void MousePositionChanged(int x, int y, out string x_axis, out string spd_axis, out string alt_axis)
         {
-            double __val;
+            double value;
             switch (xaxis)
             {
                 case XAxisValues.Distance:
-                    __val = (x - margin) / active_x_step + draw_distance_start;
-                    __val /= 1000.0;
-                    x_axis = __val.ToString("0.### km", CultureInfo.InvariantCulture);
+                    value = (x - margin) / active_x_step + draw_distance_start;
+                    value /= 1000.0;
+                    x_axis = value.ToString("0.### km", CultureInfo.InvariantCulture);
                     break;
                 case XAxisValues.ElapsedTimeNoBreaks:
-                    __val = (x - margin) / active_x_step + draw_time_no_breaks_start;
+                    value = (x - margin) / active_x_step + draw_time_no_breaks_start;
                     // The value is cut to whole seconds before it becomes ticks.
-                    TimeSpan _span_notime = new TimeSpan((long)__val * (long)TimeSpan.TicksPerSecond);
+                    TimeSpan _span_notime = new TimeSpan((long)value * TimeSpan.TicksPerSecond);
                     x_axis = _span_notime.ToString();
                     break;
                 case XAxisValues.ElapsedTime:
-                    __val = (x - margin) / active_x_step + (draw_date_start - date_start);
-                    TimeSpan _span = new TimeSpan((long)__val * (long)TimeSpan.TicksPerSecond);
+                    value = (x - margin) / active_x_step + (draw_date_start - date_start);
+                    TimeSpan _span = new TimeSpan((long)value * TimeSpan.TicksPerSecond);
                     x_axis = _span.ToString();
                     break;
                 case XAxisValues.TimeDate:
-                    __val = (x - margin) / active_x_step + draw_date_start;
-                    DateTime date = new DateTime(1970, 1, 1) + new TimeSpan((long)__val * TimeSpan.TicksPerSecond);
+                    value = (x - margin) / active_x_step + draw_date_start;
+                    DateTime date = new DateTime(1970, 1, 1) + new TimeSpan((long)value * TimeSpan.TicksPerSecond);
                     x_axis = date.ToString("yy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
                     break;
                 default:
@@ -1009,11 +1005,11 @@ namespace AltitudeProfile
                     break;
             }
 
-            __val = (height - margin - y) / active_y_spd_step + active_min_speed;
-            spd_axis = __val.ToString("0.# km/h", CultureInfo.InvariantCulture);
+            value = (height - margin - y) / active_y_spd_step + active_min_speed;
+            spd_axis = value.ToString("0.# km/h", CultureInfo.InvariantCulture);
 
-            __val = (height - margin - y) / active_y_alt_step + active_min_height;
-            alt_axis = __val.ToString("0.# m", CultureInfo.InvariantCulture);
+            value = (height - margin - y) / active_y_alt_step + active_min_height;
+            alt_axis = value.ToString("0.# m", CultureInfo.InvariantCulture);
         }
 
         private void DrawAxes(Graphics g)
@@ -1035,9 +1031,9 @@ namespace AltitudeProfile
                     g.DrawLine(pen_black, new Point(margin, height - margin - height_px),
                                           new Point(margin - 5, height - margin - height_px));
                     string text = value.ToString("0.#", CultureInfo.InvariantCulture);
-                    Size test = TextRenderer.MeasureText(text, font_black);
-                    g.DrawString(text, font_black, brush, new PointF(margin - 8 - test.Height,
-                                                                        height - height_px - margin - test.Width/2), FormVertical);
+                    Size text_size = TextRenderer.MeasureText(text, font_black);
+                    g.DrawString(text, font_black, brush, new PointF(margin - 8 - text_size.Height,
+                                                                        height - height_px - margin - text_size.Width/2), FormVertical);
                 }
             }
 
@@ -1085,18 +1081,18 @@ namespace AltitudeProfile
                     int width_px = (int)((value - start) * active_x_step);
                     g.DrawLine(pen_black, new Point(width_px + margin, height - margin),
                                           new Point(width_px + margin, height - (margin - 5)));
-                    double __value = value;
+                    double label_value = value;
                     string text;
                     if (xaxis == XAxisValues.Distance)
                     {
-                        __value /= 1000.0;
-                        text = __value.ToString("0.###", CultureInfo.InvariantCulture);
+                        label_value /= 1000.0;
+                        text = label_value.ToString("0.###", CultureInfo.InvariantCulture);
                     }
                     else
                     {
                         // Axis dates are read as seconds since 1970 in local time, while
                         // MousePositionChanged builds its date with an unspecified kind.
-                        DateTime date = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Local) + new TimeSpan((long)__value * TimeSpan.TicksPerSecond);
+                        DateTime date = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Local) + new TimeSpan((long)label_value * TimeSpan.TicksPerSecond);
                         if (xaxis == XAxisValues.TimeDate)
                         {
                             text = date.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
@@ -1113,8 +1109,8 @@ namespace AltitudeProfile
                             text = elapsed_date.ToString();
                         }
                     }
-                    Size test = TextRenderer.MeasureText(text, font_black);
-                    g.DrawString(text, font_black, brush, new PointF(width_px + margin - test.Width / 2,
+                    Size text_size = TextRenderer.MeasureText(text, font_black);
+                    g.DrawString(text, font_black, brush, new PointF(width_px + margin - text_size.Width / 2,
                                                                      height - (margin - 8)));
                 }
             }
@@ -1131,8 +1127,8 @@ namespace AltitudeProfile
                 destroy_fun();
             }
             is_shown = false;
-            ValuesComputed -= vceh;
-            NeedRedraw -= nreh;
+            ValuesComputed -= values_computed_handler;
+            NeedRedraw -= need_redraw_handler;
             Tools.windowHandleStack.RemoveTopMostWindow(form.Handle);
         }
 
