@@ -89,15 +89,15 @@ namespace DialogStore {
 				has_attributes |= WaypointAttributes.MagVar;
 			}		
 		}
-		double geoidheigh;
+		double geoidheight;
 		public double GeoidHeight{
 			get{
 				if(((has_attributes&WaypointAttributes.GeoidHeight) != WaypointAttributes.GeoidHeight))
 					throw new Exception("Attribute is not set");
-				return geoidheigh;
+				return geoidheight;
 			}
 			set{
-				geoidheigh = value;
+				geoidheight = value;
 				has_attributes |= WaypointAttributes.GeoidHeight;
 			}		
 		}
