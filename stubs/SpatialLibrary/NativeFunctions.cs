@@ -1,4 +1,4 @@
-// Stand-in: the native functions that the decompiled helper code in Module1 calls (the C runtime,
+// Stand-in: the native functions that the helper code in Module1 calls (the C runtime,
 // OLE automation, Win32 and the native half of the original mixed-mode module). Declared here only
 // so that Module1 compiles; no job calls them, and on this machine there is nothing behind them.
 using System.Runtime.InteropServices;
