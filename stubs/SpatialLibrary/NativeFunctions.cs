@@ -1,10 +1,10 @@
-// Stand-in: the native functions that the helper code in Module1 calls (the C runtime,
-// OLE automation, Win32 and the native half of the original mixed-mode module). Declared here only
-// so that Module1 compiles; no job calls them, and on this machine there is nothing behind them.
+// Stand-in: the native functions that the helper code in NativeHelpers calls (the C runtime, OLE
+// automation, Win32 and the native half of the original mixed-mode module). Declared here only so
+// that NativeHelpers compiles; no job calls them, and on this machine there is nothing behind them.
 using System.Runtime.InteropServices;
 using Tools.Geometry;
 
-internal unsafe partial class Module1
+internal unsafe partial class NativeHelpers
 {
     private const string CRT = "msvcrt";
     private const string OLEAUT = "oleaut32";

@@ -6,7 +6,7 @@ using Tools;
 using Entry = SpatialIndex.StorageManager.MemoryStorageManager.Entry;
 using BufferEntry = SpatialIndex.StorageManager.Buffer.Entry;
 
-internal partial class Module1
+internal partial class NativeHelpers
 {
     /// <summary>
     /// Writes the same pointer into _Count consecutive slots. A count of zero writes nothing. The

@@ -8,7 +8,7 @@ using Tools;
 using Tools.ExternalSort;
 using Tools.Geometry;
 
-internal partial class Module1
+internal partial class NativeHelpers
 {
     /// <summary>
     /// Writes the one value *_Val into _Count consecutive slots; a count of 0 writes nothing.
