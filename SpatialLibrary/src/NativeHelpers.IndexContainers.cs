@@ -33,7 +33,7 @@ internal partial class NativeHelpers
     /// returns the slot just past the last copied pointer. The range must not run backwards,
     /// because the difference is cast to uint.
     /// </summary>
-    internal static unsafe Entry** MoveBackwardRange(std.AllocatorRef* allocator, Entry** _First, Entry** _Last, Entry** _Ptr)
+    internal static unsafe Entry** MoveRangeEntryForward(std.AllocatorRef* allocator, Entry** _First, Entry** _Last, Entry** _Ptr)
     {
         uint count = (uint)(_Last - _First);
         int bytes = (int)count * sizeof(Entry*);
