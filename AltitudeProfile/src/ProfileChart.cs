@@ -776,7 +776,7 @@ namespace AltitudeProfile
                         // points lie within half of averaging_amount seconds of this one.
                         // cursor_w2 counts the sums already added ahead, so those points are not
                         // added again on later steps.
-                        while (!(i + cursor_w2 + 1 >= active_track.Count))
+                        while (i + cursor_w2 + 1 < active_track.Count)
                         {
                             if (active_track[i + cursor_w2 + 1].date - item.date <= averaging_amount / 2)
                             {
@@ -859,7 +859,7 @@ namespace AltitudeProfile
                         }
                         cursor_s1++;
 
-                        while (!(i + cursor_s2 + 1 >= active_track.Count))
+                        while (i + cursor_s2 + 1 < active_track.Count)
                         {
                             if (active_track[i + cursor_s2 + 1].date - item.date <= averaging_amount / 2)
                             {
