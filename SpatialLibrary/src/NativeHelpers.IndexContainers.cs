@@ -446,7 +446,7 @@ internal partial class NativeHelpers
 
     internal static unsafe void VectorCoreAssign(std.VectorCore* vector, SpatialIndex.RTree.Node** _Val)
     {
-        AssignNodeRange((std.ObRange*)vector, _Val);
+        AssignNodeVector((std.VectorBase*)vector, _Val);
     }
 
     internal static unsafe void ReleaseLinkedNode(LinkedNode* node)
@@ -546,9 +546,9 @@ internal partial class NativeHelpers
         delete((void*)*(int*)holder);
     }
 
-    internal static unsafe uint VectorBaseSize(std.ObRange* range)
+    internal static unsafe uint VectorBaseSize(std.VectorBase* vector)
     {
-        return (uint)*(int*)((byte*)range + 28);
+        return (uint)*(int*)((byte*)vector + 28);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]

@@ -28,7 +28,7 @@ internal unsafe partial class NativeHelpers
     [DllImport(NATIVE)] internal static extern void DestructBuffer(SpatialIndex.StorageManager.Buffer* buffer);
     [DllImport(NATIVE)] internal static extern RandomEvictionsBuffer* ConstructRandomEvictionsBuffer(RandomEvictionsBuffer* buffer, SpatialIndex.IStorageManager* storage, PropertySet* properties);
     [DllImport(NATIVE)] internal static extern void IncrementListIterator(std.ListCore.const_iterator* iterator);
-    [DllImport(NATIVE)] internal static extern void AssignNodeRange(std.ObRange* range, SpatialIndex.RTree.Node** value);
+    [DllImport(NATIVE)] internal static extern void AssignNodeVector(std.VectorBase* vector, SpatialIndex.RTree.Node** value);
     [DllImport(NATIVE)] internal static extern void DestructLinkedNode(LinkedNode* node);
     [DllImport(NATIVE)] internal static extern void DestructNodeSlot(NodeSlot* slot);
     [DllImport(NATIVE)] internal static extern void DestructObjectList(ObjectList* list);

@@ -22,7 +22,7 @@ namespace std
     internal struct LongAllocator { }
     internal struct NodeHolder { }
     internal struct NodeVector { }
-    internal struct ObRange { }
+    internal struct VectorBase { }
     internal struct PairPtr { }
     internal struct PairValue { }
     internal struct PointerWrapper { }
