@@ -1,6 +1,7 @@
 // Stand-in for the native map viewer that loads the three components. It is not the viewer: one
-// command per job creates the components as the viewer does, hands them callbacks that print one
-// line each, and shows their windows over a plain Form that stands for the viewer's map window.
+// command per dialog or feature creates the components as the viewer does, hands them callbacks
+// that print one line each, and shows their windows over a plain Form that stands for the viewer's
+// map window.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

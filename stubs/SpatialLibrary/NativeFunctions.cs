@@ -1,6 +1,6 @@
 // Stand-in: the native functions that the helper code in NativeHelpers calls (the C runtime, OLE
 // automation, Win32 and the native half of the original mixed-mode module). Declared here only so
-// that NativeHelpers compiles; no job calls them, and on this machine there is nothing behind them.
+// that NativeHelpers compiles; nothing calls them, and on this machine there is nothing behind them.
 using System.Runtime.InteropServices;
 using Tools.Geometry;
 

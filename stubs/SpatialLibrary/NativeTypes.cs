@@ -1,6 +1,6 @@
 // Stand-in: the native value types that the helper code in NativeHelpers points at. They come
 // from native libraries (the C++ runtime, ATL, libspatialindex) and are declared empty here only so
-// that NativeHelpers compiles; no job uses them.
+// that NativeHelpers compiles; nothing uses them.
 namespace std
 {
     internal struct _Range_checked_iterator_tag { }
